@@ -1,0 +1,421 @@
+using App.Resources;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using HardwareLicensing;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace App.LayerTools
+{
+	[LicenseProvider(typeof(ActivationLicenseProvider))]
+	public static partial class DimensionHelpers
+	{
+		[CommandMethod("ETYCHWZ")]
+		public static void DrawCornerPolyline()
+		{
+			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Database database = document.Database;
+			Editor editor = document.Editor;
+			if (!ResourceStringReader.IsCommandAllowed(124))
+			{
+				return;
+			}
+			ObjectId objectId = ObjectId.Null;
+			Polyline polyline = new Polyline();
+			int i = 0;
+			List<Point3d> list = new List<Point3d>();
+			PromptPointOptions promptPointOptions = new PromptPointOptions(ResourceStringReader.DecryptString(928));
+			promptPointOptions.AllowNone = true;
+			PromptPointResult promptPointResult = editor.GetPoint(promptPointOptions);
+			if (promptPointResult.Status == PromptStatus.Cancel)
+			{
+				return;
+			}
+			list.Add(promptPointResult.Value);
+			promptPointOptions.UseBasePoint = true;
+			promptPointOptions.BasePoint = list[i];
+			promptPointResult = editor.GetPoint(promptPointOptions);
+			if (promptPointResult.Status == PromptStatus.Cancel)
+			{
+				return;
+			}
+			while (promptPointResult.Status == PromptStatus.Keyword || promptPointResult.Status == PromptStatus.OK)
+			{
+				if (promptPointResult.Status == PromptStatus.Keyword)
+				{
+					InputDialog2 inputDialog = new InputDialog2();
+					inputDialog.StartPosition = FormStartPosition.CenterScreen;
+					inputDialog.ShowDialog();
+					if (System.Math.Abs(list[i].Y - list[i - 1].Y) < 1.0)
+					{
+						if (list[i].X > list[i - 1].X)
+						{
+							double num = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
+							DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(list[i].X - num * DrawingSettings.Scale / 100.0, list[i].Y + 30.0 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+						}
+						else
+						{
+							DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(list[i].X, list[i].Y + 30.0 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+						}
+						return;
+					}
+					if (list[i].Y > list[i - 1].Y)
+					{
+						double num2 = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 1.5707963267948966, new Point3d(list[i].X - 30.0 * DrawingSettings.Scale / 100.0, list[i].Y - num2 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+					}
+					else
+					{
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 1.5707963267948966, new Point3d(list[i].X - 30.0 * DrawingSettings.Scale / 100.0, list[i].Y, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+					}
+					return;
+				}
+				list.Add(promptPointResult.Value);
+				if (list.Count == 2)
+				{
+					Polyline polyline2 = new Polyline();
+					polyline2.AddVertexAt(0, new Point2d(list[0].X, list[0].Y), 0.0, 0.0, 0.0);
+					polyline2.AddVertexAt(1, new Point2d(list[1].X, list[1].Y), 0.0, 0.0, 0.0);
+					BlockReferenceEditor.ApplyLayer(polyline2, ResourceStringReader.DecryptString(132));
+					objectId = DatabaseHelper.AddToModelSpace(database, polyline2);
+				}
+				else
+				{
+					using (Transaction transaction = database.TransactionManager.StartTransaction())
+					{
+						polyline = (transaction.GetObject(objectId, OpenMode.ForWrite) as Polyline);
+						if (polyline != null)
+						{
+							polyline.AddVertexAt(i + 1, new Point2d(list[i + 1].X, list[i + 1].Y), 0.0, 0.0, 0.0);
+							BlockReferenceEditor.ApplyLayer(polyline, ResourceStringReader.DecryptString(132));
+							polyline.ConstantWidth = 0.0;
+						}
+						transaction.Commit();
+					}
+				}
+				i++;
+				promptPointOptions.BasePoint = list[i];
+				promptPointOptions.SetMessageAndKeywords(ResourceStringReader.DecryptString(936), ResourceStringReader.DecryptString(940));
+				promptPointOptions.Keywords.Default = ResourceStringReader.DecryptString(940);
+				promptPointResult = editor.GetPoint(promptPointOptions);
+				if (promptPointResult.Status == PromptStatus.Cancel)
+				{
+					break;
+				}
+			}
+		}
+
+		[CommandMethod("ETYCHZHSH")]
+		public static void DrawLabeledCornerPolyline()
+		{
+			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Database database = document.Database;
+			Editor editor = document.Editor;
+			if (!ResourceStringReader.IsCommandAllowed(128))
+			{
+				return;
+			}
+			ObjectId objectId = ObjectId.Null;
+			Polyline polyline = new Polyline();
+			int i = 0;
+			List<Point3d> list = new List<Point3d>();
+			PromptPointOptions promptPointOptions = new PromptPointOptions(ResourceStringReader.DecryptString(944));
+			promptPointOptions.AllowNone = true;
+			PromptPointResult promptPointResult = editor.GetPoint(promptPointOptions);
+			if (promptPointResult.Status == PromptStatus.Cancel)
+			{
+				return;
+			}
+			list.Add(promptPointResult.Value);
+			promptPointOptions.UseBasePoint = true;
+			promptPointOptions.BasePoint = list[i];
+			promptPointResult = editor.GetPoint(promptPointOptions);
+			if (promptPointResult.Status == PromptStatus.Cancel)
+			{
+				return;
+			}
+			while (promptPointResult.Status == PromptStatus.OK || promptPointResult.Status == PromptStatus.None || promptPointResult.Status == PromptStatus.Keyword)
+			{
+				if (promptPointResult.Status == PromptStatus.None)
+				{
+					if (i == 0)
+					{
+						return;
+					}
+					InputDialog2 inputDialog = new InputDialog2();
+					inputDialog.StartPosition = FormStartPosition.CenterScreen;
+					inputDialog.ShowDialog();
+					if (list[i].X > list[i - 1].X)
+					{
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomRight, 0.0, 0.0, list[i], ResourceStringReader.DecryptString(932), 0.7);
+					}
+					else
+					{
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, list[i], ResourceStringReader.DecryptString(932), 0.7);
+					}
+					return;
+				}
+				list.Add(promptPointResult.Value);
+				if (list.Count == 2)
+				{
+					Polyline polyline2 = new Polyline();
+					polyline2.AddVertexAt(0, new Point2d(list[0].X, list[0].Y), 0.0, 0.0, 0.0);
+					polyline2.AddVertexAt(1, new Point2d(list[1].X, list[1].Y), 0.0, 0.0, 0.0);
+					BlockReferenceEditor.ApplyLayer(polyline2, ResourceStringReader.DecryptString(80));
+					objectId = DatabaseHelper.AddToModelSpace(database, polyline2);
+				}
+				else
+				{
+					using (Transaction transaction = database.TransactionManager.StartTransaction())
+					{
+						polyline = (transaction.GetObject(objectId, OpenMode.ForWrite) as Polyline);
+						if (polyline != null)
+						{
+							polyline.AddVertexAt(i + 1, new Point2d(list[i + 1].X, list[i + 1].Y), 0.0, 0.0, 0.0);
+							BlockReferenceEditor.ApplyLayer(polyline, ResourceStringReader.DecryptString(80));
+							polyline.ConstantWidth = 0.0;
+						}
+						transaction.Commit();
+					}
+				}
+				i++;
+				promptPointOptions.BasePoint = list[i];
+				promptPointOptions.Message = ResourceStringReader.DecryptString(948);
+				promptPointResult = editor.GetPoint(promptPointOptions);
+				if (promptPointResult.Status == PromptStatus.Cancel)
+				{
+					break;
+				}
+			}
+		}
+
+		[CommandMethod("ETTM")]
+		public static void DrawTotalLengthLabel()
+		{
+			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Database database = document.Database;
+			Editor editor = document.Editor;
+			if (!ResourceStringReader.IsCommandAllowed(132))
+			{
+				return;
+			}
+			InputDialog2 inputDialog = new InputDialog2();
+			inputDialog.StartPosition = FormStartPosition.CenterScreen;
+			inputDialog.ShowDialog();
+			PromptPointOptions promptOptions = new PromptPointOptions(ResourceStringReader.DecryptString(952));
+			PromptPointResult point = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.GetPoint(promptOptions);
+			if (point.Status != PromptStatus.OK)
+			{
+				return;
+			}
+			Point3d value = point.Value;
+			ObjectId objectId = DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(124), DrawingSettings.Scale / 100.0 * 600.0, AttachmentPoint.BottomLeft, 0.0, 0.0, value, ResourceStringReader.DecryptString(48), 0.7);
+			double width = 1000.0;
+			using (Transaction transaction = objectId.Database.TransactionManager.StartTransaction())
+			{
+				DBText dBText = transaction.GetObject(objectId, OpenMode.ForRead) as DBText;
+				width = dBText.GeometricExtents.MaxPoint.X - dBText.GeometricExtents.MinPoint.X;
+				transaction.Commit();
+			}
+			double num = DrawingSettings.Scale / 100.0 * 40.0;
+			double num2 = DrawingSettings.Scale / 100.0 * 80.0;
+			double num3 = DrawingSettings.Scale / 100.0 * 10.0;
+			double num4 = DrawingSettings.Scale / 100.0 * 100.0;
+			double num5 = DrawingSettings.Scale / 100.0 * 200.0;
+			double num6 = DrawingSettings.Scale / 100.0 * 30.0;
+			if (ValueChecker.IsWideText(DrawingSettings.LabelText))
+			{
+				DatabaseHelper.AddWideLine(database, ResourceStringReader.DecryptString(124), new Point3d(value.X - num3, value.Y - num, 0.0), new Point3d(value.X + width + num4, value.Y - num, 0.0), num6, num6);
+			}
+			else
+			{
+				DatabaseHelper.AddWideLine(database, ResourceStringReader.DecryptString(124), new Point3d(value.X - num3, value.Y - num, 0.0), new Point3d(value.X + width + num4 * 0.7, value.Y - num, 0.0), num6, num6);
+			}
+			ObjectId objectId2 = DatabaseHelper.AddText(database, ResourceStringReader.DecryptString(956), ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(value.X, value.Y - num2 - DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, 0.0), ResourceStringReader.DecryptString(48), 0.7);
+			ObjectId objectId3 = DatabaseHelper.AddText(database, ResourceStringReader.DecryptString(960) + ((int)DrawingSettings.Scale).ToString(CultureInfo.InvariantCulture), ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(value.X + width + num5, value.Y, 0.0), ResourceStringReader.DecryptString(48), 0.7);
+		}
+
+		[CommandMethod("ETZHX")]
+		public static void DrawChainedDimensions()
+		{
+			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Database database = document.Database;
+			Editor editor = document.Editor;
+			if (!ResourceStringReader.IsCommandAllowed(136))
+			{
+				return;
+			}
+			int num = 0;
+			string layerName = ResourceStringReader.DecryptString(128);
+			if (DrawingSettings.LineType == ResourceStringReader.DecryptString(940))
+			{
+				layerName = DatabaseHelper.GetCurrentLayerName(database);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(768))
+			{
+				layerName = ResourceStringReader.DecryptString(132);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(16))
+			{
+				layerName = ResourceStringReader.DecryptString(128);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(964))
+			{
+				layerName = ResourceStringReader.DecryptString(124);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(968))
+			{
+				layerName = ResourceStringReader.DecryptString(972);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(976))
+			{
+				layerName = ResourceStringReader.DecryptString(140);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(980))
+			{
+				layerName = ResourceStringReader.DecryptString(136);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(984))
+			{
+				layerName = ResourceStringReader.DecryptString(340);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(988))
+			{
+				layerName = ResourceStringReader.DecryptString(344);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(992))
+			{
+				layerName = ResourceStringReader.DecryptString(108);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(996))
+			{
+				layerName = ResourceStringReader.DecryptString(116);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(1000))
+			{
+				layerName = ResourceStringReader.DecryptString(120);
+			}
+			else if (DrawingSettings.LineType == ResourceStringReader.DecryptString(1004))
+			{
+				layerName = ResourceStringReader.DecryptString(80);
+			}
+			List<Point3d> list = new List<Point3d>();
+			List<ObjectId> list2 = new List<ObjectId>();
+			PromptPointOptions promptOptions = new PromptPointOptions(ResourceStringReader.DecryptString(1008) + DrawingSettings.LineType + ResourceStringReader.DecryptString(1012));
+			promptOptions.AllowNone = true;
+			PromptPointResult point = document.Editor.GetPoint(promptOptions);
+			PromptPointResult promptPointResult = point;
+			list.Add(point.Value);
+			if (promptPointResult.Status == PromptStatus.Cancel)
+			{
+				return;
+			}
+			promptOptions.UseBasePoint = true;
+			while (promptPointResult.Status == PromptStatus.Keyword || promptPointResult.Status == PromptStatus.OK)
+			{
+				promptOptions.BasePoint = list[num];
+				promptOptions.SetMessageAndKeywords(ResourceStringReader.DecryptString(1016) + DrawingSettings.LineType + ResourceStringReader.DecryptString(1020), ResourceStringReader.DecryptString(1024));
+				promptPointResult = document.Editor.GetPoint(promptOptions);
+				if (promptPointResult.Status == PromptStatus.Keyword)
+				{
+					promptOptions.Message = ResourceStringReader.DecryptString(1028);
+					promptOptions.Keywords.Clear();
+					if (promptPointResult.StringResult == ResourceStringReader.DecryptString(940))
+					{
+						layerName = DatabaseHelper.GetCurrentLayerName(database);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(940);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(768))
+					{
+						layerName = ResourceStringReader.DecryptString(132);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(768);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(16))
+					{
+						layerName = ResourceStringReader.DecryptString(128);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(16);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(964))
+					{
+						layerName = ResourceStringReader.DecryptString(124);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(964);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(968))
+					{
+						layerName = ResourceStringReader.DecryptString(972);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(968);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(976))
+					{
+						layerName = ResourceStringReader.DecryptString(140);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(976);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(980))
+					{
+						layerName = ResourceStringReader.DecryptString(136);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(980);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(988))
+					{
+						layerName = ResourceStringReader.DecryptString(344);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(988);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(984))
+					{
+						layerName = ResourceStringReader.DecryptString(340);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(984);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(992))
+					{
+						layerName = ResourceStringReader.DecryptString(108);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(992);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(996))
+					{
+						layerName = ResourceStringReader.DecryptString(116);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(996);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(1000))
+					{
+						layerName = ResourceStringReader.DecryptString(120);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(1000);
+					}
+					else if (promptPointResult.StringResult == ResourceStringReader.DecryptString(1004))
+					{
+						layerName = ResourceStringReader.DecryptString(80);
+						DrawingSettings.LineType = ResourceStringReader.DecryptString(1004);
+					}
+					promptPointResult = document.Editor.GetPoint(promptOptions);
+					if (promptPointResult.Status == PromptStatus.Cancel || promptPointResult.Status == PromptStatus.None)
+					{
+						foreach (ObjectId item in list2)
+						{
+							EntityStyler.SetLayer(item, layerName);
+						}
+						break;
+					}
+					list.Add(promptPointResult.Value);
+					list2.Add(DatabaseHelper.AddLine(database, list[num], list[++num], layerName, 0.0));
+				}
+				else
+				{
+					if (promptPointResult.Status == PromptStatus.Cancel || promptPointResult.Status == PromptStatus.None)
+					{
+						foreach (ObjectId item2 in list2)
+						{
+							EntityStyler.SetLayer(item2, layerName);
+						}
+						break;
+					}
+					list.Add(promptPointResult.Value);
+					list2.Add(DatabaseHelper.AddLine(database, list[num], list[++num], layerName, 0.0));
+				}
+			}
+		}
+	}
+}
