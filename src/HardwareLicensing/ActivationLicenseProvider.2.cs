@@ -314,7 +314,7 @@ namespace HardwareLicensing
 					return false;
 				}
 				byte[] decrypted = new byte[0];
-				System.Security.Cryptography.SymmetricAlgorithm cipher = ResourceStringReader.CreateCipher();
+				System.Security.Cryptography.SymmetricAlgorithm cipher = ResourceStringReader.CreateSymmetricAlgorithm();
 				cipher.Mode = CipherMode.CBC;
 				System.Security.Cryptography.ICryptoTransform decryptor = cipher.CreateDecryptor(key, iv);
 				MemoryStream output = new MemoryStream();

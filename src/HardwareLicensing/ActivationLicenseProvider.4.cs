@@ -168,7 +168,7 @@ namespace HardwareLicensing
                                 // be at least 12 bytes long. Any shorter hash throws, which the
                                 // outer catch swallows, and two different addresses can share a
                                 // key.
-                                byte[] hash = ResourceStringReader.baf(Encoding.Unicode.GetBytes(addresses[configurationId]));
+                                byte[] hash = ResourceStringReader.ComputeHash(Encoding.Unicode.GetBytes(addresses[configurationId]));
                                 string hashKey = hash[3].ToString(ResourceStringReader.DecryptString(4044));
                                 hashKey += hash[11].ToString(ResourceStringReader.DecryptString(4044));
                                 // The key is stored as both key and value, so a repeated key
@@ -541,7 +541,7 @@ namespace HardwareLicensing
                 // FormatException and a wrong key, IV or padding throws CryptographicException to
                 // the caller instead of returning false.
                 byte[] cipherBytes = Convert.FromBase64String(payload);
-                SymmetricAlgorithm algorithm = ResourceStringReader.bae();
+                SymmetricAlgorithm algorithm = ResourceStringReader.CreateSymmetricAlgorithm();
                 algorithm.Mode = CipherMode.CBC;
                 ICryptoTransform decryptor = algorithm.CreateDecryptor(key, iv);
                 MemoryStream output = new MemoryStream();
@@ -718,7 +718,7 @@ namespace HardwareLicensing
                 AppendValue(Email);
 
                 byte[] plainBytes = Encoding.Unicode.GetBytes(payloadBuffer);
-                SymmetricAlgorithm algorithm = ResourceStringReader.bae();
+                SymmetricAlgorithm algorithm = ResourceStringReader.CreateSymmetricAlgorithm();
                 algorithm.Mode = CipherMode.CBC;
                 ICryptoTransform encryptor = algorithm.CreateEncryptor(key, iv);
                 MemoryStream output = new MemoryStream();

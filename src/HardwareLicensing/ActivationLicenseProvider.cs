@@ -257,8 +257,15 @@ namespace HardwareLicensing {
 					return new LicenseStub(this, "");
 				}
 			}
-			License @if = ValidateLicense(e, x, y, @as,false,false,false,"","",null,false,false,false);
-			IsLicensing = false;
+			License @if;
+			try
+			{
+				@if = ValidateLicense(e, x, y, @as,false,false,false,"","",null,false,false,false);
+			}
+			finally
+			{
+				IsLicensing = false;
+			}
 			Activation.LicenseState.Refresh();
 			return @if;
 		}

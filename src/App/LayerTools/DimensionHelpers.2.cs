@@ -199,7 +199,7 @@ namespace App.LayerTools
         public static void RunSettingsDialogAndApply()
         //图层转换，批量替换图层
         {
-            if (ResourceStringReader.CheckPermission(144))
+            if (!ResourceStringReader.CheckPermission(144))
                 return;
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
@@ -304,7 +304,7 @@ namespace App.LayerTools
         [CommandMethod("ETXCGB", CommandFlags.UsePickSet)]//ETXCGB 关闭
         public static void TurnOffSelectedLayers()//图层关闭
         {
-            if (ResourceStringReader.CheckPermission(156))
+            if (!ResourceStringReader.CheckPermission(156))
                 return;
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
@@ -524,7 +524,7 @@ namespace App.LayerTools
         [CommandMethod("ETXCFS", CommandFlags.UsePickSet)]
         public static void LockUnselectedLayers()
         {
-            if (ResourceStringReader.CheckPermission(172))
+            if (!ResourceStringReader.CheckPermission(172))
                 return;
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
@@ -565,7 +565,7 @@ namespace App.LayerTools
         [CommandMethod("ETXCDQ", CommandFlags.UsePickSet)]//ETXCDQ 当前
         public static void SetCurrentLayerFromSelection()
         {
-            if (ResourceStringReader.CheckPermission(176))
+            if (!ResourceStringReader.CheckPermission(176))
                 return;
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;

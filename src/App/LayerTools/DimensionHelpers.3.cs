@@ -164,7 +164,7 @@ namespace App.LayerTools
         public static void PrefixLayerNames()
         {
 
-            if (!ResourceStringReader.IsFeatureBlocked(188))
+            if (ResourceStringReader.IsFeatureBlocked(188))
                 return;
             var doc = core.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
@@ -245,7 +245,7 @@ namespace App.LayerTools
         [CommandMethod("ETTCHB")]
         public static void MoveSelectionToLayer()
         {
-            if (!ResourceStringReader.IsFeatureBlocked(196))
+            if (ResourceStringReader.IsFeatureBlocked(196))
                 return;
             var doc = core.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
@@ -293,7 +293,7 @@ namespace App.LayerTools
         [CommandMethod("ETXFTC1")]
         public static void NormalizeLayerNames()
         {
-            if (!ResourceStringReader.IsFeatureBlocked(200))
+            if (ResourceStringReader.IsFeatureBlocked(200))
                 return;
             var doc = core.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
@@ -405,7 +405,7 @@ namespace App.LayerTools
             var doc = core.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
             var ed = doc.Editor;
-            ED14();
+            CollectXrefBlocks();
             using (Transaction tr=db.TransactionManager.StartTransaction())
             {
                 LayerTable lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite);
@@ -426,12 +426,12 @@ namespace App.LayerTools
         [CommandMethod("ETXFCZHTC2")]
         public static void ProcessLayerBarNamesVerbose()
         {
-            if (!ResourceStringReader.IsFeatureBlocked(212))
+            if (ResourceStringReader.IsFeatureBlocked(212))
                 return;
             var doc = core.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
             var ed = doc.Editor;
-            ED14();
+            CollectXrefBlocks();
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 LayerTable lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite);
@@ -458,7 +458,7 @@ namespace App.LayerTools
             var doc = core.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
             var ed = doc.Editor;
-            ED14();
+            CollectXrefBlocks();
             using (Transaction tr=db.TransactionManager.StartTransaction())
             {
                 LayerTable lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite);

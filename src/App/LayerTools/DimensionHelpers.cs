@@ -81,7 +81,7 @@ namespace App.LayerTools
 					Polyline polyline2 = new Polyline();
 					polyline2.AddVertexAt(0, new Point2d(list[0].X, list[0].Y), 0.0, 0.0, 0.0);
 					polyline2.AddVertexAt(1, new Point2d(list[1].X, list[1].Y), 0.0, 0.0, 0.0);
-					BlockReferenceEditor.ApplyLayer(polyline2, ResourceStringReader.DecryptString(132));
+					BlockReferenceEditor.SetLayer(polyline2, ResourceStringReader.DecryptString(132));
 					objectId = DatabaseHelper.AddToModelSpace(database, polyline2);
 				}
 				else
@@ -92,7 +92,7 @@ namespace App.LayerTools
 						if (polyline != null)
 						{
 							polyline.AddVertexAt(i + 1, new Point2d(list[i + 1].X, list[i + 1].Y), 0.0, 0.0, 0.0);
-							BlockReferenceEditor.ApplyLayer(polyline, ResourceStringReader.DecryptString(132));
+							BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(132));
 							polyline.ConstantWidth = 0.0;
 						}
 						transaction.Commit();
@@ -166,7 +166,7 @@ namespace App.LayerTools
 					Polyline polyline2 = new Polyline();
 					polyline2.AddVertexAt(0, new Point2d(list[0].X, list[0].Y), 0.0, 0.0, 0.0);
 					polyline2.AddVertexAt(1, new Point2d(list[1].X, list[1].Y), 0.0, 0.0, 0.0);
-					BlockReferenceEditor.ApplyLayer(polyline2, ResourceStringReader.DecryptString(80));
+					BlockReferenceEditor.SetLayer(polyline2, ResourceStringReader.DecryptString(80));
 					objectId = DatabaseHelper.AddToModelSpace(database, polyline2);
 				}
 				else
@@ -177,7 +177,7 @@ namespace App.LayerTools
 						if (polyline != null)
 						{
 							polyline.AddVertexAt(i + 1, new Point2d(list[i + 1].X, list[i + 1].Y), 0.0, 0.0, 0.0);
-							BlockReferenceEditor.ApplyLayer(polyline, ResourceStringReader.DecryptString(80));
+							BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(80));
 							polyline.ConstantWidth = 0.0;
 						}
 						transaction.Commit();
@@ -395,7 +395,7 @@ namespace App.LayerTools
 					{
 						foreach (ObjectId item in list2)
 						{
-							EntityStyler.SetLayer(item, layerName);
+							EntityStyler.SetEntityLayer(item, layerName);
 						}
 						break;
 					}
@@ -408,7 +408,7 @@ namespace App.LayerTools
 					{
 						foreach (ObjectId item2 in list2)
 						{
-							EntityStyler.SetLayer(item2, layerName);
+							EntityStyler.SetEntityLayer(item2, layerName);
 						}
 						break;
 					}

@@ -72,6 +72,34 @@ namespace App.LayerTools
 			LicenseManager.Validate(typeof(DocumentTabsForm));
 		}
 
+		public DocumentTabsForm()
+		{
+			InitializeComponent();
+			tabToolTip = new ToolTip(components);
+			tabsPanel.MouseWheel += new MouseEventHandler(TabsPanel_MouseWheel);
+			Resize += new EventHandler(Form_Resize);
+			Load += new EventHandler(EnableForm);
+			MainMenu.MenuDeactivate += new EventHandler(FocusMainWindow);
+			TabContextMenu.Closed += new ToolStripDropDownClosedEventHandler(FocusMainWindow);
+			// The menu file beside the plug-in: its root's first group fills settingsItem1, its second settingsItem2.
+			string menuFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ResourceStringReader.GetAssemblyPath(typeof(DocumentTabsForm).Assembly)), "Menu.xml");
+			if (System.IO.File.Exists(menuFile))
+			{
+				System.Xml.XmlDocument menu = new System.Xml.XmlDocument();
+				menu.Load(menuFile);
+				ToolStripMenuItem[] groups = { settingsItem1, settingsItem2 };
+				System.Xml.XmlNodeList nodes = menu.DocumentElement.SelectNodes("*");
+				for (int i = 0; i < nodes.Count && i < groups.Length; i++)
+				{
+					groups[i].Text = ((System.Xml.XmlElement)nodes[i]).GetAttribute(ResourceStringReader.DecryptString(3596));
+					foreach (System.Xml.XmlNode node in nodes[i].SelectNodes("*"))
+					{
+						BuildMenu(node, groups[i]);
+					}
+				}
+			}
+		}
+
 		private void BuildMenu(System.Xml.XmlNode node, ToolStripMenuItem parent)
 		{
 			System.Xml.XmlElement xmlElement = node as System.Xml.XmlElement;
