@@ -1,0 +1,59 @@
+// Stand-in for the AutoCAD host: a console program that opens a new drawing, loads the plug-in (ETool.dll beside it),
+// calls its IExtensionApplication.Initialize, then runs each command named on its command line as a user types it,
+// answering prompts from standard input, and after each prints the drawing's layers and entities.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Runtime;
+
+public static class Program
+{
+	[STAThread]
+	public static int Main(string[] args)
+	{
+		Document document = Application.DocumentManager.Add("Drawing1.dwg");
+		Assembly plugin = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ETool.dll"));
+		foreach (Type type in plugin.GetTypes().Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract))
+		{
+			((IExtensionApplication)Activator.CreateInstance(type)).Initialize();
+		}
+		foreach (string name in args)
+		{
+			MethodInfo command = plugin.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+				.FirstOrDefault(m => m.GetCustomAttributes<CommandMethodAttribute>().Any(a => string.Equals(a.GlobalName, name, StringComparison.OrdinalIgnoreCase)));
+			Console.WriteLine("Command: " + name);
+			if (command == null)
+			{
+				Console.WriteLine("Unknown command \"" + name + "\".");
+				return 1;
+			}
+			command.Invoke(null, null);
+			PrintDrawing(Application.DocumentManager.MdiActiveDocument.Database);
+		}
+		return 0;
+	}
+
+	public static void PrintDrawing(Database db)
+	{
+		Console.WriteLine();
+		Console.WriteLine("Layers:");
+		foreach (ObjectId id in (LayerTable)db.LayerTableId.GetObject(OpenMode.ForRead))
+		{
+			var layer = (LayerTableRecord)id.GetObject(OpenMode.ForRead);
+			Console.WriteLine("  {0} {1} {2} {3}{4}", layer.Name, layer.IsOff ? "off" : "on", layer.IsFrozen ? "frozen" : "thawed", layer.IsLocked ? "locked" : "unlocked", id == db.Clayer ? " (current)" : "");
+		}
+		Console.WriteLine("Entities:");
+		foreach (ObjectId btrId in (BlockTable)db.BlockTableId.GetObject(OpenMode.ForRead))
+		{
+			var btr = (BlockTableRecord)btrId.GetObject(OpenMode.ForRead);
+			foreach (ObjectId id in btr)
+			{
+				var entity = (Entity)id.GetObject(OpenMode.ForRead);
+				Console.WriteLine("  {0} {1} [{2}] layer {3}: {4}", entity.GetType().Name, id.Handle, btr.Name, entity.Layer, string.Join(" ", entity.Points));
+			}
+		}
+	}
+}
