@@ -133,8 +133,8 @@ namespace HardwareLicensing
 			this.notice = notice;
 		}
 
-		/// <summary>A request: the operation byte, the nonce, then the session Guid.</summary>
-		private byte[] Request(byte operation)
+		/// <summary>A session request: the operation byte, the nonce, then the session Guid.</summary>
+		internal static byte[] Request(byte operation, ulong nonce, Guid session)
 		{
 			byte[] request = new byte[25];
 			request[0] = operation;
@@ -142,6 +142,8 @@ namespace HardwareLicensing
 			session.ToByteArray().CopyTo(request, 9);
 			return request;
 		}
+
+		private byte[] Request(byte operation) => Request(operation, nonce, session);
 
 		internal void OnHeartbeat(object state)
 		{
@@ -190,14 +192,7 @@ namespace HardwareLicensing
 			lock (sessions) sessions[id] = session;
 		}
 
-		private byte[] Request(byte operation)
-		{
-			byte[] request = new byte[25];
-			request[0] = operation;
-			BitConverter.GetBytes(nonce).CopyTo(request, 1);
-			session.ToByteArray().CopyTo(request, 9);
-			return request;
-		}
+		private byte[] Request(byte operation) => ActiveLicenseSession.Request(operation, nonce, session);
 
 		internal void OnHeartbeat(object state)
 		{
