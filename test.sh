@@ -3,6 +3,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build stubs/Host/Host.csproj -nologo -v q
+dotnet build stubs/LicenseServer/LicenseServer.csproj -nologo -v q
 dotnet build tests/Tests.csproj -nologo -v q
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
 set +e

@@ -1,12 +1,17 @@
 // Stand-in for the AutoCAD host: a console program that opens a new drawing, loads the plug-in (ETool.dll beside it),
 // calls its IExtensionApplication.Initialize, then runs each command named on its command line as a user types it,
-// answering prompts from standard input, and after each prints the drawing's layers and entities.
+// answering prompts from standard input, and after each prints the drawing's layers and entities. A modal Windows
+// Forms dialog is answered from standard input too: one line per text box, in tab order, then its OK button (Cancel
+// once the input has ended).
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
+using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 
 public static class Program
@@ -20,6 +25,9 @@ public static class Program
 		{
 			((IExtensionApplication)Activator.CreateInstance(type)).Initialize();
 		}
+		var dialogs = new Timer { Interval = 100 };
+		dialogs.Tick += (s, e) => AnswerDialogs();
+		dialogs.Start();
 		foreach (string name in args)
 		{
 			MethodInfo command = plugin.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
@@ -35,6 +43,26 @@ public static class Program
 		}
 		return 0;
 	}
+
+	private static void AnswerDialogs()
+	{
+		foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+		{
+			Console.WriteLine("Dialog: " + form.GetType().Name);
+			bool answered = true;
+			foreach (TextBox box in Descendants(form).OfType<TextBox>().OrderBy(b => b.TabIndex))
+			{
+				string line = Editor.Input.ReadLine();
+				if (line == null) { answered = false; break; }
+				box.Text = line;
+			}
+			if (answered && form.AcceptButton != null) form.AcceptButton.PerformClick();
+			else form.DialogResult = DialogResult.Cancel;
+		}
+	}
+
+	private static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent) =>
+		parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
 	public static void PrintDrawing(Database db)
 	{
