@@ -30,8 +30,7 @@ public static class Program
 		dialogs.Start();
 		foreach (string name in args)
 		{
-			MethodInfo command = plugin.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
-				.FirstOrDefault(m => m.GetCustomAttributes<CommandMethodAttribute>().Any(a => string.Equals(a.GlobalName, name, StringComparison.OrdinalIgnoreCase)));
+			MethodInfo command = FindCommand(plugin, name);
 			Console.WriteLine("Command: " + name);
 			if (command == null)
 			{
@@ -43,6 +42,11 @@ public static class Program
 		}
 		return 0;
 	}
+
+	/// <summary>The plug-in's method registered as the command, as AutoCAD finds it by its [CommandMethod] name.</summary>
+	public static MethodInfo FindCommand(Assembly plugin, string name) =>
+		plugin.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+			.FirstOrDefault(m => m.GetCustomAttributes<CommandMethodAttribute>().Any(a => string.Equals(a.GlobalName, name, StringComparison.OrdinalIgnoreCase)));
 
 	private static void AnswerDialogs()
 	{
