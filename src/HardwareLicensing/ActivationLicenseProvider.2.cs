@@ -64,10 +64,10 @@ namespace HardwareLicensing
 			// A negative range means maxValue - minValue overflowed int. The full unsigned state
 			// times 1/2^32 (2.3283064365386963E-10) is then scaled by the difference computed as
 			// long. For example, min -2000000000 and max 2000000000 give a long difference of
-			// 4000000000.
+			// 4000000000. The offset is added as long too, since it can exceed int.MaxValue.
 			if (range < 0)
 			{
-				return minValue + (int)(2.3283064365386963E-10 * randomStateD * ((long)maxValue - (long)minValue));
+				return (int)(minValue + (long)(2.3283064365386963E-10 * randomStateD * ((long)maxValue - (long)minValue)));
 			}
 			return minValue + (int)(4.656612873077393E-10 * (int.MaxValue & (int)randomStateD) * range);
 		}
