@@ -1,9 +1,7 @@
 #!/usr/bin/env bash
-# Builds the plug-in, the stand-ins and the tests, and runs the tests under mono (Windows Forms under Xvfb).
+# Builds the tests (and through their references the plug-in and the stand-ins), and runs the tests under mono (Windows Forms under Xvfb).
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build stubs/Host/Host.csproj -nologo -v q
-dotnet build stubs/LicenseServer/LicenseServer.csproj -nologo -v q
 dotnet build tests/Tests.csproj -nologo -v q
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
 set +e

@@ -28,11 +28,8 @@ public class JobTests
 
 	private static string Drawing(Database db)
 	{
-		TextWriter console = Console.Out;
 		var text = new StringWriter();
-		Console.SetOut(text);
-		try { Program.PrintDrawing(db); }
-		finally { Console.SetOut(console); }
+		Program.PrintDrawing(text, db);
 		return text.ToString();
 	}
 

@@ -38,7 +38,7 @@ public static class Program
 				return 1;
 			}
 			command.Invoke(null, null);
-			PrintDrawing(Application.DocumentManager.MdiActiveDocument.Database);
+			PrintDrawing(Console.Out, Application.DocumentManager.MdiActiveDocument.Database);
 		}
 		return 0;
 	}
@@ -68,23 +68,23 @@ public static class Program
 	private static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent) =>
 		parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
-	public static void PrintDrawing(Database db)
+	public static void PrintDrawing(TextWriter output, Database db)
 	{
-		Console.WriteLine();
-		Console.WriteLine("Layers:");
+		output.WriteLine();
+		output.WriteLine("Layers:");
 		foreach (ObjectId id in (LayerTable)db.LayerTableId.GetObject(OpenMode.ForRead))
 		{
 			var layer = (LayerTableRecord)id.GetObject(OpenMode.ForRead);
-			Console.WriteLine("  {0} {1} {2} {3}{4}", layer.Name, layer.IsOff ? "off" : "on", layer.IsFrozen ? "frozen" : "thawed", layer.IsLocked ? "locked" : "unlocked", id == db.Clayer ? " (current)" : "");
+			output.WriteLine("  {0} {1} {2} {3}{4}", layer.Name, layer.IsOff ? "off" : "on", layer.IsFrozen ? "frozen" : "thawed", layer.IsLocked ? "locked" : "unlocked", id == db.Clayer ? " (current)" : "");
 		}
-		Console.WriteLine("Entities:");
+		output.WriteLine("Entities:");
 		foreach (ObjectId btrId in (BlockTable)db.BlockTableId.GetObject(OpenMode.ForRead))
 		{
 			var btr = (BlockTableRecord)btrId.GetObject(OpenMode.ForRead);
 			foreach (ObjectId id in btr)
 			{
 				var entity = (Entity)id.GetObject(OpenMode.ForRead);
-				Console.WriteLine("  {0} {1} [{2}] layer {3}: {4}", entity.GetType().Name, id.Handle, btr.Name, entity.Layer, string.Join(" ", entity.Points));
+				output.WriteLine("  {0} {1} [{2}] layer {3}: {4}", entity.GetType().Name, id.Handle, btr.Name, entity.Layer, string.Join(" ", entity.Points));
 			}
 		}
 	}
