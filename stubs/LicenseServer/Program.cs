@@ -76,13 +76,13 @@ public sealed class LicenseServer : ILicenseService, IDisposable
 		if (host != null) host.Close();
 	}
 
-	/// <summary>Runs the stand-in until Enter: LicenseServer.exe [port] [servicePort], by default 27900 and 27901.</summary>
+	/// <summary>Runs the stand-in until it is ended: LicenseServer.exe [port] [servicePort], by default 27900 and 27901.</summary>
 	public static void Main(string[] args)
 	{
 		using (new LicenseServer(args.Length > 0 ? int.Parse(args[0]) : 27900, args.Length > 1 ? int.Parse(args[1]) : 27901))
 		{
-			Console.WriteLine("Licence server stand-in on 127.0.0.1: refusing every request. Enter stops it.");
-			Console.ReadLine();
+			Console.WriteLine("Licence server stand-in on 127.0.0.1: refusing every request until it is ended.");
+			Thread.Sleep(Timeout.Infinite);
 		}
 	}
 }

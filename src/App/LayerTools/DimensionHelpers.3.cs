@@ -268,7 +268,7 @@ namespace App.LayerTools
                     {
                         //取得實體的圖層名稱
                         string EntityLayerName = EntityStyler.GetEntityLayerName(eId);
-                        if (!DatabaseHelper.ExistedLayer(db, EntityLayerName))
+                        if (DatabaseHelper.ExistedLayer(db, EntityLayerName))
                         {
                             EntityStyler.SetEntityLayer(eId, newLayerName);
                         }
