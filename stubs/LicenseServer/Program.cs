@@ -79,10 +79,8 @@ public sealed class LicenseServer : ILicenseService, IDisposable
 	/// <summary>Runs the stand-in until it is ended: LicenseServer.exe [port] [servicePort], by default 27900 and 27901.</summary>
 	public static void Main(string[] args)
 	{
-		using (new LicenseServer(args.Length > 0 ? int.Parse(args[0]) : 27900, args.Length > 1 ? int.Parse(args[1]) : 27901))
-		{
-			Console.WriteLine("Licence server stand-in on 127.0.0.1: refusing every request until it is ended.");
-			Thread.Sleep(Timeout.Infinite);
-		}
+		new LicenseServer(args.Length > 0 ? int.Parse(args[0]) : 27900, args.Length > 1 ? int.Parse(args[1]) : 27901);
+		Console.WriteLine("Licence server stand-in on 127.0.0.1: refusing every request until it is ended.");
+		Thread.Sleep(Timeout.Infinite);
 	}
 }
