@@ -395,7 +395,7 @@ namespace App.LayerTools
 			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
 			toolStripMenuItem.GetCurrentParent();
 			TabButton tab = contextTab;
-			for (int num = 0; num < tabsPanel.Controls.GetChildIndex(tab); num++)
+			for (int num = tabsPanel.Controls.GetChildIndex(tab) - 1; num >= 0; num--)
 			{
 				TabButton tab2 = (TabButton)tabsPanel.Controls[num];
 				DocumentTag tag = (DocumentTag)tab2.Tag;
@@ -443,7 +443,7 @@ namespace App.LayerTools
 			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
 			toolStripMenuItem.GetCurrentParent();
 			TabButton tab = contextTab;
-			for (int num = tabsPanel.Controls.GetChildIndex(tab); num < tabsPanel.Controls.Count - 1; num++)
+			for (int num = tabsPanel.Controls.Count - 1; num > tabsPanel.Controls.GetChildIndex(tab); num--)
 			{
 				TabButton tab2 = (TabButton)tabsPanel.Controls[num];
 				DocumentTag tag = (DocumentTag)tab2.Tag;
