@@ -50,7 +50,6 @@ namespace App.LayerTools {
 		protected override SamplerStatus Sampler(JigPrompts pt) {
 
 			var session = new EditSession();
-			session.Begin();
 			var matrix = Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem;
 			var Origine = BasePoint.TransformBy(matrix);
 			JigPromptPointOptions opt = new JigPromptPointOptions("\nPosition point or keyword");
@@ -122,6 +121,7 @@ namespace App.LayerTools {
 
 
 
+			session.Begin();
 			if (CurrentPoint != pwpt) {
 				CurrentPoint = pwpt;
 
@@ -163,6 +163,14 @@ namespace App.LayerTools {
 					}
 					MirorMatrix = mirorite.Inverse();
 				}
+				else {
+					for (var i = 0; i < Entities.Length; i++) {
+						if (Entities[i] != null) {
+							Entities[i].TransformBy(MirorMatrix);
+						}
+					}
+					MirorMatrix = Matrix3d.Identity;
+				}
 				if (DrawingSettings.UseMiroh) {
 					var pt3 = new Point3d(BasePoint.X + 100, BasePoint.Y, BasePoint.Z).TransformBy(matrix);
 					var mirorite = Matrix3d.Mirroring(new Line3d(Origine, pt3));
@@ -175,6 +183,14 @@ namespace App.LayerTools {
 						}
 					}
 					MirohMatrix = mirorite.Inverse();
+				}
+				else {
+					for (var i = 0; i < Entities.Length; i++) {
+						if (Entities[i] != null) {
+							Entities[i].TransformBy(MirohMatrix);
+						}
+					}
+					MirohMatrix = Matrix3d.Identity;
 				}
 				//follow the Drewing
 				var MovingMatrix = Matrix3d.Displacement(CurrentPoint - Origine);
