@@ -76,7 +76,7 @@ namespace App.LayerTools
                 PromptPointOptions opts = new PromptPointOptions(ResourceStringReader.DecryptString(1008) + DrawingSettings.LineMode + ResourceStringReader.DecryptString(1012));
                 opts.AllowNone = true;
                 PromptPointResult ppr = ed.GetPoint(opts);
-                if (ppr.Status == PromptStatus.Cancel)
+                if (ppr.Status != PromptStatus.OK)
                     return;
                 Point3d pt1 = ppr.Value;
                 opts.SetMessageAndKeywords(ResourceStringReader.DecryptString(1016) + DrawingSettings.LineMode + ResourceStringReader.DecryptString(1036), ResourceStringReader.DecryptString(1040));
@@ -103,6 +103,8 @@ namespace App.LayerTools
                         else if (ppr.StringResult == ResourceStringReader.DecryptString(1004)) { layername = ResourceStringReader.DecryptString(80); DrawingSettings.LineMode = ResourceStringReader.DecryptString(1004); DrawingSettings.LineWidth = 0; }
                         else if (ppr.StringResult == ResourceStringReader.DecryptString(776))//闭合
                         {
+                            if (objId.IsNull)
+                                return;
                             using (Transaction myT = db.TransactionManager.StartTransaction())
                             {
                                 pline = myT.GetObject(objId, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Polyline;
@@ -112,9 +114,9 @@ namespace App.LayerTools
                             return;
                         }
                         ppr = ed.GetPoint(opts);
-                        if (ppr.Status == PromptStatus.Cancel)
+                        if (ppr.Status != PromptStatus.OK)
                         {
-                            return;
+                            continue;
                         }
                         pt2 = ppr.Value;
                         if (vertCounter == 2)
@@ -213,6 +215,7 @@ namespace App.LayerTools
             if (!form.Confirmed)
             {
                 ed.WriteMessage(ResourceStringReader.DecryptString(1052));
+                return;
             }
 
             int min = Math.Min(DrawingSettings.SourceLayerNames.Count, DrawingSettings.TargetLayerNames.Count);

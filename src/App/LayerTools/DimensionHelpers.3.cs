@@ -49,6 +49,7 @@ namespace App.LayerTools
             else
             {
                 ed.WriteMessage(ResourceStringReader.DecryptString(1076));
+                return;
             }
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -75,7 +76,7 @@ namespace App.LayerTools
                     BlockTableRecord btr = tr.GetObject(btrclassId, OpenMode.ForWrite) as BlockTableRecord;
                     foreach (ObjectId id in btr)
                     {
-                        Entity ent = tr.GetObject(id, OpenMode.ForWrite) as Entity;
+                        Entity ent = tr.GetObject(id, OpenMode.ForRead) as Entity;
                         foreach (string layer in list)
                         {
                             if (ent.Layer == layer)
@@ -97,11 +98,11 @@ namespace App.LayerTools
                     //判斷符號類別是否是參考符號
                     if (item.ObjectClass == RXObject.GetClass(typeof(BlockReference)))
                     {
-                        BlockReference br = item.GetObject(OpenMode.ForWrite) as BlockReference;
+                        BlockReference br = item.GetObject(OpenMode.ForRead) as BlockReference;
                         BlockTableRecord btr =(BlockTableRecord) tr.GetObject(br.BlockTableRecord, OpenMode.ForRead);
                         foreach (var id in btr)
                         {
-                            Entity e = tr.GetObject(id, OpenMode.ForWrite) as Entity;
+                            Entity e = tr.GetObject(id, OpenMode.ForRead) as Entity;
                             foreach (string layer in list)
                             {
                                 if (e.Layer == layer)

@@ -32,7 +32,7 @@ namespace App.LayerTools
 			PromptPointOptions promptPointOptions = new PromptPointOptions(ResourceStringReader.DecryptString(928));
 			promptPointOptions.AllowNone = true;
 			PromptPointResult promptPointResult = editor.GetPoint(promptPointOptions);
-			if (promptPointResult.Status == PromptStatus.Cancel)
+			if (promptPointResult.Status != PromptStatus.OK)
 			{
 				return;
 			}
@@ -50,7 +50,10 @@ namespace App.LayerTools
 				{
 					InputDialog2 inputDialog = new InputDialog2();
 					inputDialog.StartPosition = FormStartPosition.CenterScreen;
-					inputDialog.ShowDialog();
+					if (inputDialog.ShowDialog() != DialogResult.OK)
+					{
+						return;
+					}
 					if (System.Math.Abs(list[i].Y - list[i - 1].Y) < 1.0)
 					{
 						if (list[i].X > list[i - 1].X)
@@ -127,7 +130,7 @@ namespace App.LayerTools
 			PromptPointOptions promptPointOptions = new PromptPointOptions(ResourceStringReader.DecryptString(944));
 			promptPointOptions.AllowNone = true;
 			PromptPointResult promptPointResult = editor.GetPoint(promptPointOptions);
-			if (promptPointResult.Status == PromptStatus.Cancel)
+			if (promptPointResult.Status != PromptStatus.OK)
 			{
 				return;
 			}
@@ -149,7 +152,10 @@ namespace App.LayerTools
 					}
 					InputDialog2 inputDialog = new InputDialog2();
 					inputDialog.StartPosition = FormStartPosition.CenterScreen;
-					inputDialog.ShowDialog();
+					if (inputDialog.ShowDialog() != DialogResult.OK)
+					{
+						return;
+					}
 					if (list[i].X > list[i - 1].X)
 					{
 						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomRight, 0.0, 0.0, list[i], ResourceStringReader.DecryptString(932), 0.7);
@@ -206,7 +212,10 @@ namespace App.LayerTools
 			}
 			InputDialog2 inputDialog = new InputDialog2();
 			inputDialog.StartPosition = FormStartPosition.CenterScreen;
-			inputDialog.ShowDialog();
+			if (inputDialog.ShowDialog() != DialogResult.OK)
+			{
+				return;
+			}
 			PromptPointOptions promptOptions = new PromptPointOptions(ResourceStringReader.DecryptString(952));
 			PromptPointResult point = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.GetPoint(promptOptions);
 			if (point.Status != PromptStatus.OK)
