@@ -26,9 +26,8 @@ namespace App.LayerTools
 				return;
 			}
 			ObjectId objectId = ObjectId.Null;
-			Polyline polyline = new Polyline();
 			int i = 0;
-			List<Point3d> list = new List<Point3d>();
+			List<Point3d> points = new List<Point3d>();
 			PromptPointOptions promptPointOptions = new PromptPointOptions(ResourceStringReader.DecryptString(928));
 			promptPointOptions.AllowNone = true;
 			PromptPointResult promptPointResult = editor.GetPoint(promptPointOptions);
@@ -36,9 +35,9 @@ namespace App.LayerTools
 			{
 				return;
 			}
-			list.Add(promptPointResult.Value);
+			points.Add(promptPointResult.Value);
 			promptPointOptions.UseBasePoint = true;
-			promptPointOptions.BasePoint = list[i];
+			promptPointOptions.BasePoint = points[i];
 			promptPointResult = editor.GetPoint(promptPointOptions);
 			if (promptPointResult.Status == PromptStatus.Cancel)
 			{
@@ -54,47 +53,47 @@ namespace App.LayerTools
 					{
 						return;
 					}
-					if (System.Math.Abs(list[i].Y - list[i - 1].Y) < 1.0)
+					if (System.Math.Abs(points[i].Y - points[i - 1].Y) < 1.0)
 					{
-						if (list[i].X > list[i - 1].X)
+						if (points[i].X > points[i - 1].X)
 						{
-							double num = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
-							DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(list[i].X - num * DrawingSettings.Scale / 100.0, list[i].Y + 30.0 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+							double textWidth = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
+							DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(points[i].X - textWidth * DrawingSettings.Scale / 100.0, points[i].Y + 30.0 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
 						}
 						else
 						{
-							DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(list[i].X, list[i].Y + 30.0 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+							DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(points[i].X, points[i].Y + 30.0 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
 						}
 						return;
 					}
-					if (list[i].Y > list[i - 1].Y)
+					if (points[i].Y > points[i - 1].Y)
 					{
-						double num2 = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
-						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 1.5707963267948966, new Point3d(list[i].X - 30.0 * DrawingSettings.Scale / 100.0, list[i].Y - num2 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+						double textWidth = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, System.Math.PI / 2, new Point3d(points[i].X - 30.0 * DrawingSettings.Scale / 100.0, points[i].Y - textWidth * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
 					}
 					else
 					{
-						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 1.5707963267948966, new Point3d(list[i].X - 30.0 * DrawingSettings.Scale / 100.0, list[i].Y, 0.0), ResourceStringReader.DecryptString(932), 0.7);
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, System.Math.PI / 2, new Point3d(points[i].X - 30.0 * DrawingSettings.Scale / 100.0, points[i].Y, 0.0), ResourceStringReader.DecryptString(932), 0.7);
 					}
 					return;
 				}
-				list.Add(promptPointResult.Value);
-				if (list.Count == 2)
+				points.Add(promptPointResult.Value);
+				if (points.Count == 2)
 				{
-					Polyline polyline2 = new Polyline();
-					polyline2.AddVertexAt(0, new Point2d(list[0].X, list[0].Y), 0.0, 0.0, 0.0);
-					polyline2.AddVertexAt(1, new Point2d(list[1].X, list[1].Y), 0.0, 0.0, 0.0);
-					BlockReferenceEditor.SetLayer(polyline2, ResourceStringReader.DecryptString(132));
-					objectId = DatabaseHelper.AddToModelSpace(database, polyline2);
+					Polyline polyline = new Polyline();
+					polyline.AddVertexAt(0, new Point2d(points[0].X, points[0].Y), 0.0, 0.0, 0.0);
+					polyline.AddVertexAt(1, new Point2d(points[1].X, points[1].Y), 0.0, 0.0, 0.0);
+					BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(132));
+					objectId = DatabaseHelper.AddToModelSpace(database, polyline);
 				}
 				else
 				{
 					using (Transaction transaction = database.TransactionManager.StartTransaction())
 					{
-						polyline = (transaction.GetObject(objectId, OpenMode.ForWrite) as Polyline);
+						Polyline polyline = transaction.GetObject(objectId, OpenMode.ForWrite) as Polyline;
 						if (polyline != null)
 						{
-							polyline.AddVertexAt(i + 1, new Point2d(list[i + 1].X, list[i + 1].Y), 0.0, 0.0, 0.0);
+							polyline.AddVertexAt(i + 1, new Point2d(points[i + 1].X, points[i + 1].Y), 0.0, 0.0, 0.0);
 							BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(132));
 							polyline.ConstantWidth = 0.0;
 						}
@@ -102,7 +101,7 @@ namespace App.LayerTools
 					}
 				}
 				i++;
-				promptPointOptions.BasePoint = list[i];
+				promptPointOptions.BasePoint = points[i];
 				promptPointOptions.SetMessageAndKeywords(ResourceStringReader.DecryptString(936), ResourceStringReader.DecryptString(940));
 				promptPointOptions.Keywords.Default = ResourceStringReader.DecryptString(940);
 				promptPointResult = editor.GetPoint(promptPointOptions);
@@ -124,9 +123,8 @@ namespace App.LayerTools
 				return;
 			}
 			ObjectId objectId = ObjectId.Null;
-			Polyline polyline = new Polyline();
 			int i = 0;
-			List<Point3d> list = new List<Point3d>();
+			List<Point3d> points = new List<Point3d>();
 			PromptPointOptions promptPointOptions = new PromptPointOptions(ResourceStringReader.DecryptString(944));
 			promptPointOptions.AllowNone = true;
 			PromptPointResult promptPointResult = editor.GetPoint(promptPointOptions);
@@ -134,9 +132,9 @@ namespace App.LayerTools
 			{
 				return;
 			}
-			list.Add(promptPointResult.Value);
+			points.Add(promptPointResult.Value);
 			promptPointOptions.UseBasePoint = true;
-			promptPointOptions.BasePoint = list[i];
+			promptPointOptions.BasePoint = points[i];
 			promptPointResult = editor.GetPoint(promptPointOptions);
 			if (promptPointResult.Status == PromptStatus.Cancel)
 			{
@@ -156,33 +154,33 @@ namespace App.LayerTools
 					{
 						return;
 					}
-					if (list[i].X > list[i - 1].X)
+					if (points[i].X > points[i - 1].X)
 					{
-						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomRight, 0.0, 0.0, list[i], ResourceStringReader.DecryptString(932), 0.7);
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomRight, 0.0, 0.0, points[i], ResourceStringReader.DecryptString(932), 0.7);
 					}
 					else
 					{
-						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, list[i], ResourceStringReader.DecryptString(932), 0.7);
+						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, points[i], ResourceStringReader.DecryptString(932), 0.7);
 					}
 					return;
 				}
-				list.Add(promptPointResult.Value);
-				if (list.Count == 2)
+				points.Add(promptPointResult.Value);
+				if (points.Count == 2)
 				{
-					Polyline polyline2 = new Polyline();
-					polyline2.AddVertexAt(0, new Point2d(list[0].X, list[0].Y), 0.0, 0.0, 0.0);
-					polyline2.AddVertexAt(1, new Point2d(list[1].X, list[1].Y), 0.0, 0.0, 0.0);
-					BlockReferenceEditor.SetLayer(polyline2, ResourceStringReader.DecryptString(80));
-					objectId = DatabaseHelper.AddToModelSpace(database, polyline2);
+					Polyline polyline = new Polyline();
+					polyline.AddVertexAt(0, new Point2d(points[0].X, points[0].Y), 0.0, 0.0, 0.0);
+					polyline.AddVertexAt(1, new Point2d(points[1].X, points[1].Y), 0.0, 0.0, 0.0);
+					BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(80));
+					objectId = DatabaseHelper.AddToModelSpace(database, polyline);
 				}
 				else
 				{
 					using (Transaction transaction = database.TransactionManager.StartTransaction())
 					{
-						polyline = (transaction.GetObject(objectId, OpenMode.ForWrite) as Polyline);
+						Polyline polyline = transaction.GetObject(objectId, OpenMode.ForWrite) as Polyline;
 						if (polyline != null)
 						{
-							polyline.AddVertexAt(i + 1, new Point2d(list[i + 1].X, list[i + 1].Y), 0.0, 0.0, 0.0);
+							polyline.AddVertexAt(i + 1, new Point2d(points[i + 1].X, points[i + 1].Y), 0.0, 0.0, 0.0);
 							BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(80));
 							polyline.ConstantWidth = 0.0;
 						}
@@ -190,7 +188,7 @@ namespace App.LayerTools
 					}
 				}
 				i++;
-				promptPointOptions.BasePoint = list[i];
+				promptPointOptions.BasePoint = points[i];
 				promptPointOptions.Message = ResourceStringReader.DecryptString(948);
 				promptPointResult = editor.GetPoint(promptPointOptions);
 				if (promptPointResult.Status == PromptStatus.Cancel)
@@ -217,36 +215,36 @@ namespace App.LayerTools
 				return;
 			}
 			PromptPointOptions promptOptions = new PromptPointOptions(ResourceStringReader.DecryptString(952));
-			PromptPointResult point = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.GetPoint(promptOptions);
-			if (point.Status != PromptStatus.OK)
+			PromptPointResult promptPointResult = editor.GetPoint(promptOptions);
+			if (promptPointResult.Status != PromptStatus.OK)
 			{
 				return;
 			}
-			Point3d value = point.Value;
-			ObjectId objectId = DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(124), DrawingSettings.Scale / 100.0 * 600.0, AttachmentPoint.BottomLeft, 0.0, 0.0, value, ResourceStringReader.DecryptString(48), 0.7);
+			Point3d position = promptPointResult.Value;
+			ObjectId labelId = DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(124), DrawingSettings.Scale / 100.0 * 600.0, AttachmentPoint.BottomLeft, 0.0, 0.0, position, ResourceStringReader.DecryptString(48), 0.7);
 			double width = 1000.0;
-			using (Transaction transaction = objectId.Database.TransactionManager.StartTransaction())
+			using (Transaction transaction = labelId.Database.TransactionManager.StartTransaction())
 			{
-				DBText dBText = transaction.GetObject(objectId, OpenMode.ForRead) as DBText;
-				width = dBText.GeometricExtents.MaxPoint.X - dBText.GeometricExtents.MinPoint.X;
+				DBText dbText = transaction.GetObject(labelId, OpenMode.ForRead) as DBText;
+				width = dbText.GeometricExtents.MaxPoint.X - dbText.GeometricExtents.MinPoint.X;
 				transaction.Commit();
 			}
-			double num = DrawingSettings.Scale / 100.0 * 40.0;
-			double num2 = DrawingSettings.Scale / 100.0 * 80.0;
-			double num3 = DrawingSettings.Scale / 100.0 * 10.0;
-			double num4 = DrawingSettings.Scale / 100.0 * 100.0;
-			double num5 = DrawingSettings.Scale / 100.0 * 200.0;
-			double num6 = DrawingSettings.Scale / 100.0 * 30.0;
+			double lineDrop = DrawingSettings.Scale / 100.0 * 40.0;
+			double noteDrop = DrawingSettings.Scale / 100.0 * 80.0;
+			double lineStartMargin = DrawingSettings.Scale / 100.0 * 10.0;
+			double lineEndMargin = DrawingSettings.Scale / 100.0 * 100.0;
+			double scaleTextGap = DrawingSettings.Scale / 100.0 * 200.0;
+			double lineWidth = DrawingSettings.Scale / 100.0 * 30.0;
 			if (ValueChecker.IsWideText(DrawingSettings.LabelText))
 			{
-				DatabaseHelper.AddWideLine(database, ResourceStringReader.DecryptString(124), new Point3d(value.X - num3, value.Y - num, 0.0), new Point3d(value.X + width + num4, value.Y - num, 0.0), num6, num6);
+				DatabaseHelper.AddWideLine(database, ResourceStringReader.DecryptString(124), new Point3d(position.X - lineStartMargin, position.Y - lineDrop, 0.0), new Point3d(position.X + width + lineEndMargin, position.Y - lineDrop, 0.0), lineWidth, lineWidth);
 			}
 			else
 			{
-				DatabaseHelper.AddWideLine(database, ResourceStringReader.DecryptString(124), new Point3d(value.X - num3, value.Y - num, 0.0), new Point3d(value.X + width + num4 * 0.7, value.Y - num, 0.0), num6, num6);
+				DatabaseHelper.AddWideLine(database, ResourceStringReader.DecryptString(124), new Point3d(position.X - lineStartMargin, position.Y - lineDrop, 0.0), new Point3d(position.X + width + lineEndMargin * 0.7, position.Y - lineDrop, 0.0), lineWidth, lineWidth);
 			}
-			ObjectId objectId2 = DatabaseHelper.AddText(database, ResourceStringReader.DecryptString(956), ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(value.X, value.Y - num2 - DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, 0.0), ResourceStringReader.DecryptString(48), 0.7);
-			ObjectId objectId3 = DatabaseHelper.AddText(database, ResourceStringReader.DecryptString(960) + ((int)DrawingSettings.Scale).ToString(CultureInfo.InvariantCulture), ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(value.X + width + num5, value.Y, 0.0), ResourceStringReader.DecryptString(48), 0.7);
+			DatabaseHelper.AddText(database, ResourceStringReader.DecryptString(956), ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(position.X, position.Y - noteDrop - DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, 0.0), ResourceStringReader.DecryptString(48), 0.7);
+			DatabaseHelper.AddText(database, ResourceStringReader.DecryptString(960) + ((int)DrawingSettings.Scale).ToString(CultureInfo.InvariantCulture), ResourceStringReader.DecryptString(80), DrawingSettings.Scale / 100.0 * DrawingSettings.TextHeight, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(position.X + width + scaleTextGap, position.Y, 0.0), ResourceStringReader.DecryptString(48), 0.7);
 		}
 
 		[CommandMethod("ETZHX")]
@@ -259,7 +257,7 @@ namespace App.LayerTools
 			{
 				return;
 			}
-			int num = 0;
+			int lastIndex = 0;
 			string layerName = ResourceStringReader.DecryptString(128);
 			if (DrawingSettings.LineType == ResourceStringReader.DecryptString(940))
 			{
@@ -313,13 +311,12 @@ namespace App.LayerTools
 			{
 				layerName = ResourceStringReader.DecryptString(80);
 			}
-			List<Point3d> list = new List<Point3d>();
-			List<ObjectId> list2 = new List<ObjectId>();
+			List<Point3d> points = new List<Point3d>();
+			List<ObjectId> lineIds = new List<ObjectId>();
 			PromptPointOptions promptOptions = new PromptPointOptions(ResourceStringReader.DecryptString(1008) + DrawingSettings.LineType + ResourceStringReader.DecryptString(1012));
 			promptOptions.AllowNone = true;
-			PromptPointResult point = document.Editor.GetPoint(promptOptions);
-			PromptPointResult promptPointResult = point;
-			list.Add(point.Value);
+			PromptPointResult promptPointResult = editor.GetPoint(promptOptions);
+			points.Add(promptPointResult.Value);
 			if (promptPointResult.Status == PromptStatus.Cancel)
 			{
 				return;
@@ -327,9 +324,9 @@ namespace App.LayerTools
 			promptOptions.UseBasePoint = true;
 			while (promptPointResult.Status == PromptStatus.Keyword || promptPointResult.Status == PromptStatus.OK)
 			{
-				promptOptions.BasePoint = list[num];
+				promptOptions.BasePoint = points[lastIndex];
 				promptOptions.SetMessageAndKeywords(ResourceStringReader.DecryptString(1016) + DrawingSettings.LineType + ResourceStringReader.DecryptString(1020), ResourceStringReader.DecryptString(1024));
-				promptPointResult = document.Editor.GetPoint(promptOptions);
+				promptPointResult = editor.GetPoint(promptOptions);
 				if (promptPointResult.Status == PromptStatus.Keyword)
 				{
 					promptOptions.Message = ResourceStringReader.DecryptString(1028);
@@ -399,30 +396,30 @@ namespace App.LayerTools
 						layerName = ResourceStringReader.DecryptString(80);
 						DrawingSettings.LineType = ResourceStringReader.DecryptString(1004);
 					}
-					promptPointResult = document.Editor.GetPoint(promptOptions);
+					promptPointResult = editor.GetPoint(promptOptions);
 					if (promptPointResult.Status == PromptStatus.Cancel || promptPointResult.Status == PromptStatus.None)
 					{
-						foreach (ObjectId item in list2)
+						foreach (ObjectId lineId in lineIds)
 						{
-							EntityStyler.SetEntityLayer(item, layerName);
+							EntityStyler.SetEntityLayer(lineId, layerName);
 						}
 						break;
 					}
-					list.Add(promptPointResult.Value);
-					list2.Add(DatabaseHelper.AddLine(database, list[num], list[++num], layerName, 0.0));
+					points.Add(promptPointResult.Value);
+					lineIds.Add(DatabaseHelper.AddLine(database, points[lastIndex], points[++lastIndex], layerName, 0.0));
 				}
 				else
 				{
 					if (promptPointResult.Status == PromptStatus.Cancel || promptPointResult.Status == PromptStatus.None)
 					{
-						foreach (ObjectId item2 in list2)
+						foreach (ObjectId lineId in lineIds)
 						{
-							EntityStyler.SetEntityLayer(item2, layerName);
+							EntityStyler.SetEntityLayer(lineId, layerName);
 						}
 						break;
 					}
-					list.Add(promptPointResult.Value);
-					list2.Add(DatabaseHelper.AddLine(database, list[num], list[++num], layerName, 0.0));
+					points.Add(promptPointResult.Value);
+					lineIds.Add(DatabaseHelper.AddLine(database, points[lastIndex], points[++lastIndex], layerName, 0.0));
 				}
 			}
 		}
