@@ -102,42 +102,41 @@ namespace App.LayerTools
 
 		private void BuildMenu(System.Xml.XmlNode node, ToolStripMenuItem parent)
 		{
-			System.Xml.XmlElement xmlElement = node as System.Xml.XmlElement;
-			string attribute = xmlElement.GetAttribute(ResourceStringReader.DecryptString(3596));
+			System.Xml.XmlElement element = node as System.Xml.XmlElement;
+			string text = element.GetAttribute(ResourceStringReader.DecryptString(3596));
 			if (!node.HasChildNodes)
 			{
-				if (attribute != ResourceStringReader.DecryptString(3600))
+				if (text != ResourceStringReader.DecryptString(3600))
 				{
-					ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
-					toolStripMenuItem.Tag = xmlElement.GetAttribute(ResourceStringReader.DecryptString(3604));
-					toolStripMenuItem.Text = xmlElement.GetAttribute(ResourceStringReader.DecryptString(3596));
-					toolStripMenuItem.Click += new EventHandler(MenuCommand_Click);
-					parent.DropDownItems.Add(toolStripMenuItem);
+					ToolStripMenuItem menuItem = new ToolStripMenuItem();
+					menuItem.Tag = element.GetAttribute(ResourceStringReader.DecryptString(3604));
+					menuItem.Text = element.GetAttribute(ResourceStringReader.DecryptString(3596));
+					menuItem.Click += new EventHandler(MenuCommand_Click);
+					parent.DropDownItems.Add(menuItem);
 				}
 				else
 				{
-					ToolStripSeparator item = new ToolStripSeparator();
-					parent.DropDownItems.Add(item);
+					parent.DropDownItems.Add(new ToolStripSeparator());
 				}
 			}
 			else
 			{
-				ToolStripMenuItem toolStripMenuItem2 = new ToolStripMenuItem();
-				toolStripMenuItem2.Text = xmlElement.GetAttribute(ResourceStringReader.DecryptString(3596));
-				parent.DropDownItems.Add(toolStripMenuItem2);
+				ToolStripMenuItem subMenu = new ToolStripMenuItem();
+				subMenu.Text = element.GetAttribute(ResourceStringReader.DecryptString(3596));
+				parent.DropDownItems.Add(subMenu);
 				foreach (System.Xml.XmlNode childNode in node.ChildNodes)
 				{
-					BuildMenu(childNode, toolStripMenuItem2);
+					BuildMenu(childNode, subMenu);
 				}
 			}
 		}
 
 		private void MenuCommand_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			if (AP.DocumentManager.Count > 0 && !toolStripMenuItem.HasDropDownItems)
+			ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
+			if (AP.DocumentManager.Count > 0 && !menuItem.HasDropDownItems)
 			{
-				AP.DocumentManager.MdiActiveDocument.SendStringToExecute(toolStripMenuItem.Tag?.ToString() + ResourceStringReader.DecryptString(868), wrapUp: true, forceExecution: false, activate: true);
+				AP.DocumentManager.MdiActiveDocument.SendStringToExecute(menuItem.Tag?.ToString() + ResourceStringReader.DecryptString(868), wrapUp: true, forceExecution: false, activate: true);
 			}
 		}
 
@@ -169,11 +168,11 @@ namespace App.LayerTools
 				NativeMethods.GetWindowRect(AppSettings.HostWindowHandle, ref rect);
 				Width = rect.Right - rect.Left;
 				Height = 25;
-				LeftPanel.Height = base.Height;
+				LeftPanel.Height = Height;
 				LeftPanel.Width = MainMenu.Width;
 				RightPanel.Width = Width - LeftPanel.Width + 1;
-				RightPanel.Height = base.Height;
-				tabsPanel.Height = base.Height;
+				RightPanel.Height = Height;
+				tabsPanel.Height = Height;
 				LayoutHelper.UpdateLayout();
 				NativeMethods.SetWindowPos(AppSettings.HostWindowHandle, 0, 0, 0, 0, 0, 35);
 			}
@@ -200,8 +199,7 @@ namespace App.LayerTools
 				tab.MouseUp += new MouseEventHandler(Tab_MouseUp);
 				tab.MouseHover += new EventHandler(Tab_MouseHover);
 				tab.Text = document.Window.Text;
-				DocumentTag tag = new DocumentTag(document, document.Name);
-				tab.Tag = tag;
+				tab.Tag = new DocumentTag(document, document.Name);
 				if (document == activeDoc)
 				{
 					activeTab = tab;
@@ -220,20 +218,19 @@ namespace App.LayerTools
 				if (((DocumentTag)tab.Tag).Document == doc)
 				{
 					tab.Text = doc.Window.Text.Substring(0, doc.Window.Text.Length - 4);
-					DocumentTag tag = new DocumentTag(doc, doc.Name);
-					tab.Tag = tag;
+					tab.Tag = new DocumentTag(doc, doc.Name);
 					break;
 				}
 			}
 		}
 
-		internal void RemoveClosedTab(string DwgPath)
+		internal void RemoveClosedTab(string dwgPath)
 		{
 			foreach (Control control in tabsPanel.Controls)
 			{
 				TabButton tab = (TabButton)control;
 				DocumentTag tag = (DocumentTag)tab.Tag;
-				if (tag.Path == DwgPath && tag.Document.IsDisposed)
+				if (tag.Path == dwgPath && tag.Document.IsDisposed)
 				{
 					tabsPanel.Controls.Remove(tab);
 					tab.Dispose();
@@ -248,8 +245,7 @@ namespace App.LayerTools
 			tab.MouseUp += new MouseEventHandler(Tab_MouseUp);
 			tab.MouseHover += new EventHandler(Tab_MouseHover);
 			tab.Text = doc.Window.Text;
-			DocumentTag tag = new DocumentTag(doc, doc.Name);
-			tab.Tag = tag;
+			tab.Tag = new DocumentTag(doc, doc.Name);
 			tabsPanel.Controls.Add(tab);
 		}
 
@@ -300,10 +296,10 @@ namespace App.LayerTools
 				}
 				else
 				{
-					DocumentTag tag2 = (DocumentTag)tab.Tag;
-					if (tag2.Document != AP.DocumentManager.MdiActiveDocument)
+					DocumentTag tag = (DocumentTag)tab.Tag;
+					if (tag.Document != AP.DocumentManager.MdiActiveDocument)
 					{
-						AP.DocumentManager.MdiActiveDocument = tag2.Document;
+						AP.DocumentManager.MdiActiveDocument = tag.Document;
 					}
 				}
 			}
@@ -332,46 +328,30 @@ namespace App.LayerTools
 
 		private void OpenLocationMenuItem_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			DocumentTag tag = (DocumentTag)tab.Tag;
-			string path = tag.Path;
+			DocumentTag tag = (DocumentTag)contextTab.Tag;
 			ProcessStartInfo processStartInfo = new ProcessStartInfo(ResourceStringReader.DecryptString(3616));
-			processStartInfo.Arguments = ResourceStringReader.DecryptString(3620) + path;
+			processStartInfo.Arguments = ResourceStringReader.DecryptString(3620) + tag.Path;
 			Process.Start(processStartInfo);
 		}
 
 		private void CommandMenuItem1_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			((DocumentTag)tab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3624), wrapUp: false, forceExecution: true, activate: false);
+			((DocumentTag)contextTab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3624), wrapUp: false, forceExecution: true, activate: false);
 		}
 
 		private void CommandMenuItem2_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			((DocumentTag)tab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3628), wrapUp: false, forceExecution: true, activate: false);
+			((DocumentTag)contextTab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3628), wrapUp: false, forceExecution: true, activate: false);
 		}
 
 		private void CommandMenuItem3_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			((DocumentTag)tab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3632), wrapUp: false, forceExecution: true, activate: false);
+			((DocumentTag)contextTab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3632), wrapUp: false, forceExecution: true, activate: false);
 		}
 
 		private void SaveMenuItem_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			DocumentTag tag = (DocumentTag)tab.Tag;
+			DocumentTag tag = (DocumentTag)contextTab.Tag;
 			if (tag.Document.IsReadOnly)
 			{
 				tag.Document.SendStringToExecute(ResourceStringReader.DecryptString(3636), wrapUp: false, forceExecution: true, activate: false);
@@ -384,21 +364,14 @@ namespace App.LayerTools
 
 		private void SaveAsMenuItem_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			((DocumentTag)tab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3636), wrapUp: false, forceExecution: true, activate: false);
+			((DocumentTag)contextTab.Tag).Document.SendStringToExecute(ResourceStringReader.DecryptString(3636), wrapUp: false, forceExecution: true, activate: false);
 		}
 
 		private void CloseLeftMenuItem_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			for (int num = tabsPanel.Controls.GetChildIndex(tab) - 1; num >= 0; num--)
+			for (int i = tabsPanel.Controls.GetChildIndex(contextTab) - 1; i >= 0; i--)
 			{
-				TabButton tab2 = (TabButton)tabsPanel.Controls[num];
-				DocumentTag tag = (DocumentTag)tab2.Tag;
+				DocumentTag tag = (DocumentTag)tabsPanel.Controls[i].Tag;
 				if (AppSettings.Mode == 0)
 				{
 					if (!tag.Document.IsReadOnly)
@@ -415,10 +388,7 @@ namespace App.LayerTools
 
 		private void CloseOthersMenuItem_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			DocumentTag tag = (DocumentTag)tab.Tag;
+			DocumentTag tag = (DocumentTag)contextTab.Tag;
 			foreach (Autodesk.AutoCAD.ApplicationServices.Document document in AP.DocumentManager)
 			{
 				if (document != tag.Document)
@@ -440,13 +410,9 @@ namespace App.LayerTools
 
 		private void CloseRightMenuItem_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			for (int num = tabsPanel.Controls.Count - 1; num > tabsPanel.Controls.GetChildIndex(tab); num--)
+			for (int i = tabsPanel.Controls.Count - 1; i > tabsPanel.Controls.GetChildIndex(contextTab); i--)
 			{
-				TabButton tab2 = (TabButton)tabsPanel.Controls[num];
-				DocumentTag tag = (DocumentTag)tab2.Tag;
+				DocumentTag tag = (DocumentTag)tabsPanel.Controls[i].Tag;
 				if (AppSettings.Mode == 0)
 				{
 					if (!tag.Document.IsReadOnly)
@@ -463,15 +429,12 @@ namespace App.LayerTools
 
 		private void RenameMenuItem_Click(object sender, EventArgs e)
 		{
-			ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-			toolStripMenuItem.GetCurrentParent();
-			TabButton tab = contextTab;
-			DocumentTag tag = (DocumentTag)tab.Tag;
+			DocumentTag tag = (DocumentTag)contextTab.Tag;
 			RenameDialog renameDialog = new RenameDialog(tag.Path);
 			if (renameDialog.ShowDialog() == DialogResult.OK)
 			{
-				string text = renameDialog.GetNewName();
-				tag.Document.SendStringToExecute(ResourceStringReader.DecryptString(3640) + text.Replace(ResourceStringReader.DecryptString(524), ResourceStringReader.DecryptString(3644)) + ResourceStringReader.DecryptString(3648), wrapUp: false, forceExecution: true, activate: false);
+				string newName = renameDialog.GetNewName();
+				tag.Document.SendStringToExecute(ResourceStringReader.DecryptString(3640) + newName.Replace(ResourceStringReader.DecryptString(524), ResourceStringReader.DecryptString(3644)) + ResourceStringReader.DecryptString(3648), wrapUp: false, forceExecution: true, activate: false);
 				tag.Document.SendStringToExecute(ResourceStringReader.DecryptString(3652) + tag.Path.Replace(ResourceStringReader.DecryptString(524), ResourceStringReader.DecryptString(3644)) + ResourceStringReader.DecryptString(3648), wrapUp: false, forceExecution: true, activate: false);
 				tag.Document.SendStringToExecute(ResourceStringReader.DecryptString(3656), wrapUp: false, forceExecution: true, activate: false);
 			}
@@ -479,7 +442,7 @@ namespace App.LayerTools
 
 		private void PreviewMenuItem_Click(object sender, EventArgs e)
 		{
-			if (!(AP.DocumentManager.Count < 1))
+			if (AP.DocumentManager.Count > 0)
 			{
 				PreviewForm previewForm = new PreviewForm();
 				previewForm.Show(this);
@@ -498,7 +461,6 @@ namespace App.LayerTools
 		private void InitializeComponent()
 		{
 			components = new Container();
-			ComponentResourceManager resources = new ComponentResourceManager(typeof(DocumentTabsForm));
 			LeftPanel = new Panel();
 			MainMenu = new MenuStrip();
 			settingsMenuItem = new ToolStripMenuItem();
