@@ -71,7 +71,6 @@ namespace App.LayerTools
 
 
                 ObjectId objId = ObjectId.Null;
-                Autodesk.AutoCAD.DatabaseServices.Polyline pline = new Autodesk.AutoCAD.DatabaseServices.Polyline();
                 int vertCounter = 2;
                 PromptPointOptions opts = new PromptPointOptions(ResourceStringReader.DecryptString(1008) + DrawingSettings.LineMode + ResourceStringReader.DecryptString(1012));
                 opts.AllowNone = true;
@@ -107,7 +106,7 @@ namespace App.LayerTools
                                 return;
                             using (Transaction myT = db.TransactionManager.StartTransaction())
                             {
-                                pline = myT.GetObject(objId, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Polyline;
+                                Polyline pline = myT.GetObject(objId, OpenMode.ForWrite) as Polyline;
                                 pline.Closed = true;
                                 myT.Commit();
                             }
@@ -124,19 +123,19 @@ namespace App.LayerTools
                             Point2d actualPt1 = new Point2d(pt1.X, pt1.Y);
                             Point2d actualPt2 = new Point2d(pt2.X, pt2.Y);
 
-                            Autodesk.AutoCAD.DatabaseServices.Polyline LWpl = new Autodesk.AutoCAD.DatabaseServices.Polyline();
-                            LWpl.AddVertexAt(0, actualPt1, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
-                            LWpl.AddVertexAt(1, actualPt2, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
+                            Polyline pline = new Polyline();
+                            pline.AddVertexAt(0, actualPt1, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
+                            pline.AddVertexAt(1, actualPt2, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
 
-                            BlockReferenceEditor.SetLayer(LWpl, layername);
-                            objId = DatabaseHelper.AddToModelSpace(db, LWpl);
+                            BlockReferenceEditor.SetLayer(pline, layername);
+                            objId = DatabaseHelper.AddToModelSpace(db, pline);
                             
                         }
                         else
                         {
                             using (Transaction myT = db.TransactionManager.StartTransaction())
                             {
-                                pline = myT.GetObject(objId, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Polyline;
+                                Polyline pline = myT.GetObject(objId, OpenMode.ForWrite) as Polyline;
                                 if (pline != null)
                                 {
 
@@ -159,19 +158,19 @@ namespace App.LayerTools
                             Point2d actualPt1 = new Point2d(pt1.X, pt1.Y);
                             Point2d actualPt2 = new Point2d(pt2.X, pt2.Y);
 
-                            Autodesk.AutoCAD.DatabaseServices.Polyline LWpl = new Autodesk.AutoCAD.DatabaseServices.Polyline();
-                            LWpl.AddVertexAt(0, actualPt1, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
-                            LWpl.AddVertexAt(1, actualPt2, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
+                            Polyline pline = new Polyline();
+                            pline.AddVertexAt(0, actualPt1, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
+                            pline.AddVertexAt(1, actualPt2, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
 
-                            BlockReferenceEditor.SetLayer(LWpl, layername);
+                            BlockReferenceEditor.SetLayer(pline, layername);
 
-                            objId = DatabaseHelper.AddToModelSpace(db, LWpl);
+                            objId = DatabaseHelper.AddToModelSpace(db, pline);
                         }
                         else
                         {
                             using (Transaction myT = db.TransactionManager.StartTransaction())
                             {
-                                pline = myT.GetObject(objId, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Polyline;
+                                Polyline pline = myT.GetObject(objId, OpenMode.ForWrite) as Polyline;
                                 if (pline != null)
                                 {
                                     Point2d actualPt2 = new Point2d(pt2.X, pt2.Y);
@@ -203,14 +202,14 @@ namespace App.LayerTools
         {
             if (!ResourceStringReader.CheckPermission(144))
                 return;
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
 
-            InputDialog form = new InputDialog();
+            LayerMappingDialog form = new LayerMappingDialog();
             form.Text = ResourceStringReader.DecryptString(1044) + DrawingSettings.AppName + ResourceStringReader.DecryptString(1048) + DrawingSettings.AppVersion.ToString();
             form.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;//设置窗口位置到中间
-            Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(form);
+            Application.ShowModalDialog(form);
             form.ActiveControl = null;
             if (!form.Confirmed)
             {
@@ -309,27 +308,27 @@ namespace App.LayerTools
         {
             if (!ResourceStringReader.CheckPermission(156))
                 return;
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
             PromptSelectionResult sel = ed.SelectImplied();
             if (sel.Status == PromptStatus.OK)
             {
-                List<ObjectId> lstGuidOff = new List<ObjectId>();
+                List<ObjectId> selectedLayerIds = new List<ObjectId>();
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     SelectionSet selSet = sel.Value;
                     foreach (ObjectId id in selSet.GetObjectIds())
                     {
                         Entity entity = trans.GetObject(id, OpenMode.ForRead) as Entity;
-                        lstGuidOff.Add(entity.LayerId);
+                        selectedLayerIds.Add(entity.LayerId);
                     }
 
                     LayerTable lyrtb = trans.GetObject(db.LayerTableId, OpenMode.ForWrite) as LayerTable;
                     foreach (ObjectId layerId in lyrtb)
                     {
                         LayerTableRecord ltr = (LayerTableRecord)layerId.GetObject(OpenMode.ForWrite);
-                        foreach (ObjectId id in lstGuidOff)
+                        foreach (ObjectId id in selectedLayerIds)
                         {
                             if (id == layerId)
                             {
@@ -358,48 +357,32 @@ namespace App.LayerTools
         {
             if (ResourceStringReader.CheckPermission(160))
             {
-                Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+                Document doc = Application.DocumentManager.MdiActiveDocument;
                 Database db = doc.Database;
                 Editor ed = doc.Editor;
                 PromptSelectionResult sel = ed.SelectImplied();
                 if (sel.Status == PromptStatus.OK)
                 {
-                    List<ObjectId> lstGuidOff = new List<ObjectId>();
+                    List<ObjectId> selectedLayerIds = new List<ObjectId>();
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
                         SelectionSet selSet = sel.Value;
                         foreach (ObjectId id in selSet.GetObjectIds())
                         {
                             Entity entity = trans.GetObject(id, OpenMode.ForRead) as Entity;
-                            lstGuidOff.Add(entity.LayerId);
+                            selectedLayerIds.Add(entity.LayerId);
                         }
                         LayerTable lyrtb = trans.GetObject(db.LayerTableId, OpenMode.ForWrite) as LayerTable;
                         foreach (ObjectId layerId in lyrtb)
                         {
                             LayerTableRecord ltr = (LayerTableRecord)layerId.GetObject(OpenMode.ForWrite);
-                            try
-                            {
-                                ltr.IsOff = true;
-                            }
-                            catch (Exception)
-                            {
-
-                                throw;
-                            }
-                            foreach (ObjectId id in lstGuidOff)
+                            ltr.IsOff = true;
+                            foreach (ObjectId id in selectedLayerIds)
                             {
                                 if (id == layerId)
                                 {
-                                    try
-                                    {
-                                        ltr.IsOff = false;
-                                        ltr.IsFrozen = false;
-                                    }
-                                    catch (Exception)
-                                    {
-
-                                        throw;
-                                    }
+                                    ltr.IsOff = false;
+                                    ltr.IsFrozen = false;
                                 }
                             }
                         }
@@ -447,26 +430,26 @@ namespace App.LayerTools
         {
             if (ResourceStringReader.CheckPermission(164))
             {
-                Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+                Document doc = Application.DocumentManager.MdiActiveDocument;
                 Database db = doc.Database;
                 Editor ed = doc.Editor;
                 PromptSelectionResult sel = ed.SelectImplied();
                 if (sel.Status == PromptStatus.OK)
                 {
-                    List<ObjectId> lstGuidOff = new List<ObjectId>();
+                    List<ObjectId> selectedLayerIds = new List<ObjectId>();
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
                         SelectionSet selSet = sel.Value;
                         foreach (ObjectId id in selSet.GetObjectIds())
                         {
                             Entity entity = trans.GetObject(id, OpenMode.ForRead) as Entity;
-                            lstGuidOff.Add(entity.LayerId);
+                            selectedLayerIds.Add(entity.LayerId);
                         }
                         LayerTable lyrtb = trans.GetObject(db.LayerTableId, OpenMode.ForWrite) as LayerTable;
                         foreach (ObjectId layerId in lyrtb)
                         {
                             LayerTableRecord ltr = (LayerTableRecord)layerId.GetObject(OpenMode.ForWrite);
-                            foreach (ObjectId id in lstGuidOff)
+                            foreach (ObjectId id in selectedLayerIds)
                             {
                                 if (id == layerId)
                                 {
@@ -488,26 +471,26 @@ namespace App.LayerTools
         {
             if (ResourceStringReader.CheckPermission(168))
             {
-                Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+                Document doc = Application.DocumentManager.MdiActiveDocument;
                 Database db = doc.Database;
                 Editor ed = doc.Editor;
                 PromptSelectionResult sel = ed.SelectImplied();
                 if (sel.Status == PromptStatus.OK)
                 {
-                    List<ObjectId> lstGuidOff = new List<ObjectId>();
+                    List<ObjectId> selectedLayerIds = new List<ObjectId>();
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
                         SelectionSet selSet = sel.Value;
                         foreach (ObjectId id in selSet.GetObjectIds())
                         {
                             Entity entity = trans.GetObject(id, OpenMode.ForRead) as Entity;
-                            lstGuidOff.Add(entity.LayerId);
+                            selectedLayerIds.Add(entity.LayerId);
                         }
                         LayerTable lyrtb = trans.GetObject(db.LayerTableId, OpenMode.ForWrite) as LayerTable;
                         foreach (ObjectId layerId in lyrtb)
                         {
                             LayerTableRecord ltr = (LayerTableRecord)layerId.GetObject(OpenMode.ForWrite);
-                            foreach (ObjectId id in lstGuidOff)
+                            foreach (ObjectId id in selectedLayerIds)
                             {
                                 if (id == layerId)
                                 {
@@ -529,27 +512,27 @@ namespace App.LayerTools
         {
             if (!ResourceStringReader.CheckPermission(172))
                 return;
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
             PromptSelectionResult sel = ed.SelectImplied();
             if (sel.Status == PromptStatus.OK)
             {
-                List<ObjectId> lstGuidOff = new List<ObjectId>();
+                List<ObjectId> selectedLayerIds = new List<ObjectId>();
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     SelectionSet selSet = sel.Value;
                     foreach (ObjectId id in selSet.GetObjectIds())
                     {
                         Entity entity = trans.GetObject(id, OpenMode.ForRead) as Entity;
-                        lstGuidOff.Add(entity.LayerId);
+                        selectedLayerIds.Add(entity.LayerId);
                     }
                     LayerTable lyrtb = trans.GetObject(db.LayerTableId, OpenMode.ForWrite) as LayerTable;
                     foreach (ObjectId layerId in lyrtb)
                     {
                         LayerTableRecord ltr = (LayerTableRecord)layerId.GetObject(OpenMode.ForWrite);
                         ltr.IsLocked = true;
-                        foreach (ObjectId id in lstGuidOff)
+                        foreach (ObjectId id in selectedLayerIds)
                         {
                             if (id == layerId)
                             {
@@ -570,7 +553,7 @@ namespace App.LayerTools
         {
             if (!ResourceStringReader.CheckPermission(176))
                 return;
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
             PromptSelectionResult sel = ed.SelectImplied();

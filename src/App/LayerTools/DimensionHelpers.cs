@@ -47,7 +47,7 @@ namespace App.LayerTools
 			{
 				if (promptPointResult.Status == PromptStatus.Keyword)
 				{
-					InputDialog2 inputDialog = new InputDialog2();
+					LabelTextDialog inputDialog = new LabelTextDialog();
 					inputDialog.StartPosition = FormStartPosition.CenterScreen;
 					if (inputDialog.ShowDialog() != DialogResult.OK)
 					{
@@ -148,7 +148,7 @@ namespace App.LayerTools
 					{
 						return;
 					}
-					InputDialog2 inputDialog = new InputDialog2();
+					LabelTextDialog inputDialog = new LabelTextDialog();
 					inputDialog.StartPosition = FormStartPosition.CenterScreen;
 					if (inputDialog.ShowDialog() != DialogResult.OK)
 					{
@@ -208,7 +208,7 @@ namespace App.LayerTools
 			{
 				return;
 			}
-			InputDialog2 inputDialog = new InputDialog2();
+			LabelTextDialog inputDialog = new LabelTextDialog();
 			inputDialog.StartPosition = FormStartPosition.CenterScreen;
 			if (inputDialog.ShowDialog() != DialogResult.OK)
 			{

@@ -7,12 +7,12 @@ using System.Windows.Forms;
 namespace App.LayerTools
 {
 	/// <summary>The layer mapping of ETTCZHH: source and target layer names, comma-separated, in the same order.</summary>
-	public class InputDialog : Form
+	public class LayerMappingDialog : Form
 	{
 		private readonly TextBox sourceBox = new TextBox { Location = new Point(12, 12), Width = 360, TabIndex = 0 };
 		private readonly TextBox targetBox = new TextBox { Location = new Point(12, 44), Width = 360, TabIndex = 1 };
 
-		public InputDialog()
+		public LayerMappingDialog()
 		{
 			Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(216, 80), TabIndex = 2 };
 			Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(297, 80), TabIndex = 3 };
@@ -37,9 +37,9 @@ namespace App.LayerTools
 	}
 
 	/// <summary>Asks the label text (DrawingSettings.LabelText).</summary>
-	public class InputDialog2 : Form
+	public class LabelTextDialog : Form
 	{
-		public InputDialog2()
+		public LabelTextDialog()
 		{
 			TextBox textBox = new TextBox { Location = new Point(12, 12), Width = 260, Text = DrawingSettings.LabelText, TabIndex = 0 };
 			Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(197, 44), TabIndex = 1 };
