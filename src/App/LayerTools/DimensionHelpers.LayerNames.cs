@@ -21,7 +21,7 @@ namespace App.LayerTools
     {
         //關閉圖層的TC功能
         [CommandMethod("ETXCSHCH", CommandFlags.UsePickSet)]
-        public static void UnlockSelectedLayers2()
+        public static void TurnOffSelectedLayersInBlocks()
         {
             if (ResourceStringReader.IsFeatureBlocked(180))
                 return;
@@ -29,8 +29,8 @@ namespace App.LayerTools
             var db = doc.Database;
             var ed = doc.Editor;
             var psr = ed.SelectImplied();
-            List<string> list = new List<string>();
-            List<ObjectId> list2 = new List<ObjectId>();
+            List<string> selectedLayerNames = new List<string>();
+            List<ObjectId> selectedLayerIds = new List<ObjectId>();
             if (psr.Status == PromptStatus.OK)
             {
                 using (var tr = db.TransactionManager.StartTransaction())
@@ -39,8 +39,8 @@ namespace App.LayerTools
                     foreach (ObjectId id in ss.GetObjectIds())
                     {
                         Entity entity = tr.GetObject(id, OpenMode.ForRead) as Entity;
-                        list.Add(entity.Layer);
-                        list2.Add( entity.LayerId);
+                        selectedLayerNames.Add(entity.Layer);
+                        selectedLayerIds.Add( entity.LayerId);
 
                     }
                     tr.Commit();
@@ -56,12 +56,12 @@ namespace App.LayerTools
                 LayerTable lt = tr.GetObject(db.LayerTableId, OpenMode.ForWrite) as LayerTable;
                 foreach (ObjectId layer in lt)
                 {
-                    LayerTableRecord par_ltr = (LayerTableRecord)layer.GetObject(OpenMode.ForWrite);
-                    foreach (ObjectId layer2 in list2)
+                    LayerTableRecord ltr = (LayerTableRecord)layer.GetObject(OpenMode.ForWrite);
+                    foreach (ObjectId selectedId in selectedLayerIds)
                     {
-                        if ((layer2 == layer)&&par_ltr.IsLocked) 
+                        if ((selectedId == layer)&&ltr.IsLocked) 
                         {
-                            par_ltr.IsLocked = false;
+                            ltr.IsLocked = false;
                         }
                     }
 
@@ -71,13 +71,13 @@ namespace App.LayerTools
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForWrite) as BlockTable;
-                foreach (var btrclassId in bt)
+                foreach (var btrId in bt)
                 {
-                    BlockTableRecord btr = tr.GetObject(btrclassId, OpenMode.ForWrite) as BlockTableRecord;
+                    BlockTableRecord btr = tr.GetObject(btrId, OpenMode.ForWrite) as BlockTableRecord;
                     foreach (ObjectId id in btr)
                     {
                         Entity ent = tr.GetObject(id, OpenMode.ForRead) as Entity;
-                        foreach (string layer in list)
+                        foreach (string layer in selectedLayerNames)
                         {
                             if (ent.Layer == layer)
                             {
@@ -92,8 +92,8 @@ namespace App.LayerTools
             {
 
                 BlockTable bt =(BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-                BlockTableRecord CurSpace = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead );
-                foreach (var item in CurSpace)
+                BlockTableRecord modelSpace = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead );
+                foreach (var item in modelSpace)
                 {
                     //判斷符號類別是否是參考符號
                     if (item.ObjectClass == RXObject.GetClass(typeof(BlockReference)))
@@ -103,7 +103,7 @@ namespace App.LayerTools
                         foreach (var id in btr)
                         {
                             Entity e = tr.GetObject(id, OpenMode.ForRead) as Entity;
-                            foreach (string layer in list)
+                            foreach (string layer in selectedLayerNames)
                             {
                                 if (e.Layer == layer)
                                 {
@@ -179,7 +179,7 @@ namespace App.LayerTools
                 return;
             }
             string layerName = EntityStyler.GetEntityLayerName(id);
-            string qzName = DialogHelper.InputText(ResourceStringReader.DecryptString(1116), ResourceStringReader.DecryptString(1120), false);
+            string prefix = DialogHelper.InputText(ResourceStringReader.DecryptString(1116), ResourceStringReader.DecryptString(1120), false);
             using (var tr = db.TransactionManager.StartTransaction())
             {
                 //取得所有資料庫的圖層
@@ -191,7 +191,7 @@ namespace App.LayerTools
                     LayerTableRecord ltr = (LayerTableRecord)tr.GetObject(layer, OpenMode.ForWrite);
                     if (ltr.Name == layerName)
                     {
-                        ltr.Name = qzName + layerName;
+                        ltr.Name = prefix + layerName;
                         ed.WriteMessage(ResourceStringReader.DecryptString(1104) + layerName + ResourceStringReader.DecryptString(1108) + ltr.Name + ResourceStringReader.DecryptString(1112));
                     }
 
@@ -220,7 +220,7 @@ namespace App.LayerTools
                 return;
             }
             string layerName = EntityStyler.GetEntityLayerName(id);
-            string hzName = DialogHelper.InputText(ResourceStringReader.DecryptString(1124), ResourceStringReader.DecryptString(1128), false);
+            string suffix = DialogHelper.InputText(ResourceStringReader.DecryptString(1124), ResourceStringReader.DecryptString(1128), false);
             using (var tr = db.TransactionManager.StartTransaction())
             {
                 //取得所有資料庫的圖層
@@ -232,7 +232,7 @@ namespace App.LayerTools
                     LayerTableRecord ltr = (LayerTableRecord)tr.GetObject(layer, OpenMode.ForWrite);
                     if (ltr.Name == layerName)
                     {
-                        ltr.Name = layerName + hzName;
+                        ltr.Name = layerName + suffix;
                         ed.WriteMessage(ResourceStringReader.DecryptString(1104) + layerName + ResourceStringReader.DecryptString(1108) + ltr.Name + ResourceStringReader.DecryptString(1112));
                     }
 
@@ -268,8 +268,8 @@ namespace App.LayerTools
                     foreach (ObjectId eId in ss.GetObjectIds())
                     {
                         //取得實體的圖層名稱
-                        string EntityLayerName = EntityStyler.GetEntityLayerName(eId);
-                        if (DatabaseHelper.ExistedLayer(db, EntityLayerName))
+                        string entityLayerName = EntityStyler.GetEntityLayerName(eId);
+                        if (DatabaseHelper.ExistedLayer(db, entityLayerName))
                         {
                             EntityStyler.SetEntityLayer(eId, newLayerName);
                         }
@@ -292,7 +292,7 @@ namespace App.LayerTools
         //----------------------------------------------------------------------------------
        
         [CommandMethod("ETXFTC1")]
-        public static void NormalizeLayerNames()
+        public static void SetTextLayersFromLayerNames()
         {
             if (ResourceStringReader.IsFeatureBlocked(200))
                 return;
@@ -307,15 +307,15 @@ namespace App.LayerTools
             PromptResult res = ed.GetKeywords(pko);
             if (res.Status==PromptStatus.OK)
             {
-                string chartype = "";
-                string keyres = res.StringResult;
-                if (keyres==ResourceStringReader.DecryptString(1148))
+                string separator = "";
+                string keyword = res.StringResult;
+                if (keyword==ResourceStringReader.DecryptString(1148))
                 {
-                    chartype = ResourceStringReader.DecryptString(1168);
+                    separator = ResourceStringReader.DecryptString(1168);
                 }
-                else if (keyres==ResourceStringReader.DecryptString(940))
+                else if (keyword==ResourceStringReader.DecryptString(940))
                 {
-                    chartype = ResourceStringReader.DecryptString(1172);
+                    separator = ResourceStringReader.DecryptString(1172);
                 }
                 Dictionary<string, string> map = new Dictionary<string, string>();
                 using (Transaction tr=db.TransactionManager.StartTransaction())
@@ -324,14 +324,14 @@ namespace App.LayerTools
                     foreach (ObjectId lobj in lt)
                     {
                         LayerTableRecord ltr = (LayerTableRecord)tr.GetObject(lobj, OpenMode.ForRead);
-                        string layname = ltr.Name;
-                        if (layname.Contains(chartype))
+                        string layerName = ltr.Name;
+                        if (layerName.Contains(separator))
                         {
-                            string[] items = layname.Trim().Split(chartype.ToCharArray());
-                            if (!map.Keys.Contains(layname.Trim()))
+                            string[] items = layerName.Trim().Split(separator.ToCharArray());
+                            if (!map.Keys.Contains(layerName.Trim()))
                             {
-                                ed.WriteMessage(ResourceStringReader.DecryptString(868) + layname.Trim() + ResourceStringReader.DecryptString(1176) + items[items.Length - 1]);
-                                map.Add(layname.Trim(), items[items.Length-1]);
+                                ed.WriteMessage(ResourceStringReader.DecryptString(868) + layerName.Trim() + ResourceStringReader.DecryptString(1176) + items[items.Length - 1]);
+                                map.Add(layerName.Trim(), items[items.Length-1]);
                             }
                         }
                     }
@@ -348,27 +348,27 @@ namespace App.LayerTools
         //----------------------------------------------------------------------------------
 
         [CommandMethod("ETCZHTC")]
-        public static void AnnotateBlockReferences()
+        public static void AssignBlockReferenceLayers()
         {
             if (ResourceStringReader.IsFeatureBlocked(204))
                 return;
             var doc = core.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
             var ed = doc.Editor;
-            string pickrer = DialogHelper.ChooseKeyword(ResourceStringReader.DecryptString(1180), ResourceStringReader.DecryptString(1184), ResourceStringReader.DecryptString(992), true);
+            string choice = DialogHelper.ChooseKeyword(ResourceStringReader.DecryptString(1180), ResourceStringReader.DecryptString(1184), ResourceStringReader.DecryptString(992), true);
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                if (pickrer == ResourceStringReader.DecryptString(992))
+                if (choice == ResourceStringReader.DecryptString(992))
                 {
                     //取得塊表,但都是有索引值存取型態
                     BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
                     //取得塊表記錄
                     BlockTableRecord btr = tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
-                    foreach (ObjectId oids in btr)
+                    foreach (ObjectId entityId in btr)
                     {
-                        if (oids.ObjectClass == RXObject.GetClass(typeof(BlockReference)))
+                        if (entityId.ObjectClass == RXObject.GetClass(typeof(BlockReference)))
                         {
-                            BlockReference br = oids.GetObject(OpenMode.ForWrite) as BlockReference;
+                            BlockReference br = entityId.GetObject(OpenMode.ForWrite) as BlockReference;
                             BlockTableRecord nbtr = (BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead);
                             BlockReferenceEditor.AssignLayer(br, ResourceStringReader.DecryptString(1188) + nbtr.Name);
 
@@ -376,17 +376,17 @@ namespace App.LayerTools
                         }
                     }
                 }
-                else if(pickrer == ResourceStringReader.DecryptString(1192))
+                else if(choice == ResourceStringReader.DecryptString(1192))
                 {
                     BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
                     BlockTableRecord btr = tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
-                    foreach (ObjectId oids in btr)
+                    foreach (ObjectId entityId in btr)
                     {
 
-                        if (oids.ObjectClass == RXObject.GetClass(typeof(BlockReference)))
+                        if (entityId.ObjectClass == RXObject.GetClass(typeof(BlockReference)))
                         {
 
-                            BlockReference br = oids.GetObject(OpenMode.ForWrite) as BlockReference;
+                            BlockReference br = entityId.GetObject(OpenMode.ForWrite) as BlockReference;
                             BlockReferenceEditor.AssignLayer(br, ResourceStringReader.DecryptString(596));
 
                         }
@@ -413,11 +413,11 @@ namespace App.LayerTools
                 foreach (ObjectId id in lt)
                 {
                     LayerTableRecord ltrsym = (LayerTableRecord)tr.GetObject(id, OpenMode.ForWrite);
-                    string LayerName = ltrsym.Name;
-                    if (LayerName.Contains(ResourceStringReader.DecryptString(1168)))
+                    string layerName = ltrsym.Name;
+                    if (layerName.Contains(ResourceStringReader.DecryptString(1168)))
                     {
-                        string olaer = LayerName.Split('|')[1];
-                        DatabaseHelper.TransferLayer(db, olaer, LayerName, true, true, true, true);
+                        string targetLayer = layerName.Split('|')[1];
+                        DatabaseHelper.TransferLayer(db, targetLayer, layerName, true, true, true, true);
                     }
                 }
                 tr.Commit();
@@ -439,11 +439,11 @@ namespace App.LayerTools
                 foreach (ObjectId id in lt)
                 {
                     LayerTableRecord ltrsym = (LayerTableRecord)tr.GetObject(id, OpenMode.ForWrite);
-                    string LayerName = ltrsym.Name;
-                    if (LayerName.Contains(ResourceStringReader.DecryptString(1168)))
+                    string layerName = ltrsym.Name;
+                    if (layerName.Contains(ResourceStringReader.DecryptString(1168)))
                     {
-                        string olaer = LayerName.Split('|')[1];
-                        DatabaseHelper.TransferLayer(db, olaer, LayerName, true, true, true, true);
+                        string targetLayer = layerName.Split('|')[1];
+                        DatabaseHelper.TransferLayer(db, targetLayer, layerName, true, true, true, true);
                     }
                 }
                 tr.Commit();
@@ -466,13 +466,12 @@ namespace App.LayerTools
                 foreach (ObjectId id in lt)
                 {
                     LayerTableRecord ltrsym = (LayerTableRecord)tr.GetObject(id, OpenMode.ForWrite);
-                    string LayerName = ltrsym.Name;
-                    if (LayerName.Contains(ResourceStringReader.DecryptString(1172)))
+                    string layerName = ltrsym.Name;
+                    if (layerName.Contains(ResourceStringReader.DecryptString(1172)))
                     {
-                        string[] items = LayerName.Split('$');
-                        int count = items.Length;
-                        string SortingLayer = items[count - 1];
-                        DatabaseHelper.TransferLayer(db, SortingLayer, LayerName, true, true, true, true);
+                        string[] items = layerName.Split('$');
+                        string targetLayer = items[items.Length - 1];
+                        DatabaseHelper.TransferLayer(db, targetLayer, layerName, true, true, true, true);
                     }
                 }
                 tr.Commit();
