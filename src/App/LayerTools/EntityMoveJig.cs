@@ -37,17 +37,17 @@ namespace App.LayerTools {
 		private Matrix3d RotationMatrix = Matrix3d.Identity;
 		private Matrix3d ModifMatrix = Matrix3d.Identity;
 
-		public EntityMoveJig(Point3d P1, Entity[] highlighted, Entity[] shape) {
-			CurrentPoint = BasePoint = P1;
+		public EntityMoveJig(Point3d basePoint, Entity[] highlighted, Entity[] shape) {
+			CurrentPoint = BasePoint = basePoint;
 			HighlightedEntities = highlighted;
 			Entities = shape;
 		}
-		public EntityMoveJig(Point3d P1, List<Entity> highlighted, List<Entity> shape) {
-			CurrentPoint = BasePoint = P1;
+		public EntityMoveJig(Point3d basePoint, List<Entity> highlighted, List<Entity> shape) {
+			CurrentPoint = BasePoint = basePoint;
 			HighlightedEntities = highlighted.ToArray();
 			Entities = shape.ToArray();
 		}
-		protected override SamplerStatus Sampler(JigPrompts pt) {
+		protected override SamplerStatus Sampler(JigPrompts prompts) {
 
 			var session = new EditSession();
 			var matrix = Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem;
@@ -69,9 +69,9 @@ namespace App.LayerTools {
 
 
 
-			PromptPointResult result = pt.AcquirePoint(opt);
+			PromptPointResult result = prompts.AcquirePoint(opt);
 			DrawingSettings.jigPointResult = result;
-			var pwpt = result.Value;
+			var cursorPoint = result.Value;
 
 			
 			if (result.StringResult == "rotate 90") {
@@ -122,8 +122,8 @@ namespace App.LayerTools {
 
 
 			session.Begin();
-			if (CurrentPoint != pwpt) {
-				CurrentPoint = pwpt;
+			if (CurrentPoint != cursorPoint) {
+				CurrentPoint = cursorPoint;
 
 				var MouvementMatrix = Matrix3d.Rotation(DrawingSettings.angle, Vector3d.ZAxis, Origine);
 				for (var i = 0; i < Entities.Length; i++) {
@@ -138,30 +138,30 @@ namespace App.LayerTools {
 				RotationMatrix = MouvementMatrix.Inverse();
 
 
-				var ScaleMatrix0 = Matrix3d.Scaling(DrawingSettings.ScaleF, Origine);
+				var ScaleMatrix = Matrix3d.Scaling(DrawingSettings.ScaleF, Origine);
 				for (var i = 0; i < Entities.Length; i++) {
 					if (Entities[i] != null) {
 
 						Entities[i].TransformBy(ModifMatrix);
-						Entities[i].TransformBy(ScaleMatrix0);
+						Entities[i].TransformBy(ScaleMatrix);
 
 					}
 				}
-				ModifMatrix = ScaleMatrix0.Inverse();
+				ModifMatrix = ScaleMatrix.Inverse();
 
 
 				if (DrawingSettings.UseMiror) {
-					var pt3 = new Point3d(BasePoint.X, BasePoint.Y + 100, BasePoint.Z).TransformBy(matrix);
-					var mirorite = Matrix3d.Mirroring(new Line3d(Origine, pt3));
+					var axisPoint = new Point3d(BasePoint.X, BasePoint.Y + 100, BasePoint.Z).TransformBy(matrix);
+					var mirroring = Matrix3d.Mirroring(new Line3d(Origine, axisPoint));
 					for (var i = 0; i < Entities.Length; i++) {
 						if (Entities[i] != null) {
 
 							Entities[i].TransformBy(MirorMatrix);
-							Entities[i].TransformBy(mirorite);
+							Entities[i].TransformBy(mirroring);
 
 						}
 					}
-					MirorMatrix = mirorite.Inverse();
+					MirorMatrix = mirroring.Inverse();
 				}
 				else {
 					for (var i = 0; i < Entities.Length; i++) {
@@ -172,17 +172,17 @@ namespace App.LayerTools {
 					MirorMatrix = Matrix3d.Identity;
 				}
 				if (DrawingSettings.UseMiroh) {
-					var pt3 = new Point3d(BasePoint.X + 100, BasePoint.Y, BasePoint.Z).TransformBy(matrix);
-					var mirorite = Matrix3d.Mirroring(new Line3d(Origine, pt3));
+					var axisPoint = new Point3d(BasePoint.X + 100, BasePoint.Y, BasePoint.Z).TransformBy(matrix);
+					var mirroring = Matrix3d.Mirroring(new Line3d(Origine, axisPoint));
 					for (var i = 0; i < Entities.Length; i++) {
 						if (Entities[i] != null) {
 
 							Entities[i].TransformBy(MirohMatrix);
-							Entities[i].TransformBy(mirorite);
+							Entities[i].TransformBy(mirroring);
 
 						}
 					}
-					MirohMatrix = mirorite.Inverse();
+					MirohMatrix = mirroring.Inverse();
 				}
 				else {
 					for (var i = 0; i < Entities.Length; i++) {
@@ -215,8 +215,6 @@ namespace App.LayerTools {
 		}
 
 		protected override bool WorldDraw(WorldDraw draw) {
-			var matrix = Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem;
-			BasePoint.TransformBy(matrix);				
 			for (int i = 0; i < Entities.Length; i++) {
 				if (Entities[i] != null) {
 					draw.Geometry.Draw(Entities[i]);
