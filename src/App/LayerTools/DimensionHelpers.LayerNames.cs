@@ -81,7 +81,7 @@ namespace App.LayerTools
                         {
                             if (ent.Layer == layer)
                             {
-                                BlockReferenceEditor.TurnOffFreezeLayer(ent, layer);
+                                EntityEditor.TurnOffFreezeLayer(ent, layer);
                             }
                         }
                     }
@@ -107,7 +107,7 @@ namespace App.LayerTools
                             {
                                 if (e.Layer == layer)
                                 {
-                                    BlockReferenceEditor.TurnOffFreezeLayer(e, layer);
+                                    EntityEditor.TurnOffFreezeLayer(e, layer);
                                 }
                             }
                         }
@@ -370,7 +370,7 @@ namespace App.LayerTools
                         {
                             BlockReference br = entityId.GetObject(OpenMode.ForWrite) as BlockReference;
                             BlockTableRecord nbtr = (BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead);
-                            BlockReferenceEditor.AssignLayer(br, ResourceStringReader.DecryptString(1188) + nbtr.Name);
+                            EntityEditor.AssignLayer(br, ResourceStringReader.DecryptString(1188) + nbtr.Name);
 
 
                         }
@@ -387,7 +387,7 @@ namespace App.LayerTools
                         {
 
                             BlockReference br = entityId.GetObject(OpenMode.ForWrite) as BlockReference;
-                            BlockReferenceEditor.AssignLayer(br, ResourceStringReader.DecryptString(596));
+                            EntityEditor.AssignLayer(br, ResourceStringReader.DecryptString(596));
 
                         }
                     }

@@ -127,7 +127,7 @@ namespace App.LayerTools
                             pline.AddVertexAt(0, actualPt1, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
                             pline.AddVertexAt(1, actualPt2, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
 
-                            BlockReferenceEditor.SetLayer(pline, layername);
+                            EntityEditor.SetLayer(pline, layername);
                             objId = DatabaseHelper.AddToModelSpace(db, pline);
                             
                         }
@@ -141,7 +141,7 @@ namespace App.LayerTools
 
                                     Point2d actualPt2 = new Point2d(pt2.X, pt2.Y);
                                     pline.AddVertexAt(vertCounter - 1, actualPt2, 0, 0, 0);
-                                    BlockReferenceEditor.SetLayer(pline, layername);
+                                    EntityEditor.SetLayer(pline, layername);
                                     pline.ConstantWidth = DrawingSettings.LineWidth;
 
                                 }
@@ -162,7 +162,7 @@ namespace App.LayerTools
                             pline.AddVertexAt(0, actualPt1, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
                             pline.AddVertexAt(1, actualPt2, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
 
-                            BlockReferenceEditor.SetLayer(pline, layername);
+                            EntityEditor.SetLayer(pline, layername);
 
                             objId = DatabaseHelper.AddToModelSpace(db, pline);
                         }
@@ -176,7 +176,7 @@ namespace App.LayerTools
                                     Point2d actualPt2 = new Point2d(pt2.X, pt2.Y);
                                     pline.AddVertexAt(vertCounter - 1, actualPt2, 0, DrawingSettings.LineWidth, DrawingSettings.LineWidth);
                                     
-                                    BlockReferenceEditor.SetLayer(pline, layername);
+                                    EntityEditor.SetLayer(pline, layername);
                                     pline.ConstantWidth = DrawingSettings.LineWidth;
                                 }
                                 myT.Commit();

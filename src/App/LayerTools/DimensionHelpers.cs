@@ -57,7 +57,7 @@ namespace App.LayerTools
 					{
 						if (points[i].X > points[i - 1].X)
 						{
-							double textWidth = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
+							double textWidth = EntityEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
 							DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, 0.0, new Point3d(points[i].X - textWidth * DrawingSettings.Scale / 100.0, points[i].Y + 30.0 * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
 						}
 						else
@@ -68,7 +68,7 @@ namespace App.LayerTools
 					}
 					if (points[i].Y > points[i - 1].Y)
 					{
-						double textWidth = BlockReferenceEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
+						double textWidth = EntityEditor.GetTextWidth(DrawingSettings.LabelText, DrawingSettings.Scale * 3.0, 0.7);
 						DatabaseHelper.AddText(database, DrawingSettings.LabelText, ResourceStringReader.DecryptString(88), DrawingSettings.Scale * 3.0, AttachmentPoint.BottomLeft, 0.0, System.Math.PI / 2, new Point3d(points[i].X - 30.0 * DrawingSettings.Scale / 100.0, points[i].Y - textWidth * DrawingSettings.Scale / 100.0, 0.0), ResourceStringReader.DecryptString(932), 0.7);
 					}
 					else
@@ -83,7 +83,7 @@ namespace App.LayerTools
 					Polyline polyline = new Polyline();
 					polyline.AddVertexAt(0, new Point2d(points[0].X, points[0].Y), 0.0, 0.0, 0.0);
 					polyline.AddVertexAt(1, new Point2d(points[1].X, points[1].Y), 0.0, 0.0, 0.0);
-					BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(132));
+					EntityEditor.SetLayer(polyline, ResourceStringReader.DecryptString(132));
 					objectId = DatabaseHelper.AddToModelSpace(database, polyline);
 				}
 				else
@@ -94,7 +94,7 @@ namespace App.LayerTools
 						if (polyline != null)
 						{
 							polyline.AddVertexAt(i + 1, new Point2d(points[i + 1].X, points[i + 1].Y), 0.0, 0.0, 0.0);
-							BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(132));
+							EntityEditor.SetLayer(polyline, ResourceStringReader.DecryptString(132));
 							polyline.ConstantWidth = 0.0;
 						}
 						transaction.Commit();
@@ -170,7 +170,7 @@ namespace App.LayerTools
 					Polyline polyline = new Polyline();
 					polyline.AddVertexAt(0, new Point2d(points[0].X, points[0].Y), 0.0, 0.0, 0.0);
 					polyline.AddVertexAt(1, new Point2d(points[1].X, points[1].Y), 0.0, 0.0, 0.0);
-					BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(80));
+					EntityEditor.SetLayer(polyline, ResourceStringReader.DecryptString(80));
 					objectId = DatabaseHelper.AddToModelSpace(database, polyline);
 				}
 				else
@@ -181,7 +181,7 @@ namespace App.LayerTools
 						if (polyline != null)
 						{
 							polyline.AddVertexAt(i + 1, new Point2d(points[i + 1].X, points[i + 1].Y), 0.0, 0.0, 0.0);
-							BlockReferenceEditor.SetLayer(polyline, ResourceStringReader.DecryptString(80));
+							EntityEditor.SetLayer(polyline, ResourceStringReader.DecryptString(80));
 							polyline.ConstantWidth = 0.0;
 						}
 						transaction.Commit();

@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.EditorInput;
 
 namespace App.LayerTools
 {
-	public static class BlockReferenceEditor
+	public static class EntityEditor
 	{
 		/// <summary>The width of a text line: each character as wide as the height times the width factor.</summary>
 		public static double GetTextWidth(string text, double height, double widthFactor) => text.Length * height * widthFactor;
@@ -44,7 +44,7 @@ namespace App.LayerTools
 
 		public static string GetEntityLayerName(ObjectId id) => ((Entity)id.GetObject(OpenMode.ForRead)).Layer;
 
-		public static void SetEntityLayer(ObjectId id, string layer) => BlockReferenceEditor.SetLayer((Entity)id.GetObject(OpenMode.ForWrite), layer);
+		public static void SetEntityLayer(ObjectId id, string layer) => EntityEditor.SetLayer((Entity)id.GetObject(OpenMode.ForWrite), layer);
 	}
 
 	public static class DialogHelper
