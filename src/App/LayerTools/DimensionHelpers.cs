@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Windows.Forms;
+using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace App.LayerTools
 {
@@ -18,7 +19,7 @@ namespace App.LayerTools
 		[CommandMethod("ETYCHWZ")]
 		public static void DrawCornerPolyline()
 		{
-			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Document document = Application.DocumentManager.MdiActiveDocument;
 			Database database = document.Database;
 			Editor editor = document.Editor;
 			if (!ResourceStringReader.IsCommandAllowed(124))
@@ -115,7 +116,7 @@ namespace App.LayerTools
 		[CommandMethod("ETYCHZHSH")]
 		public static void DrawLabeledCornerPolyline()
 		{
-			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Document document = Application.DocumentManager.MdiActiveDocument;
 			Database database = document.Database;
 			Editor editor = document.Editor;
 			if (!ResourceStringReader.IsCommandAllowed(128))
@@ -201,7 +202,7 @@ namespace App.LayerTools
 		[CommandMethod("ETTM")]
 		public static void DrawTotalLengthLabel()
 		{
-			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Document document = Application.DocumentManager.MdiActiveDocument;
 			Database database = document.Database;
 			Editor editor = document.Editor;
 			if (!ResourceStringReader.IsCommandAllowed(132))
@@ -250,7 +251,7 @@ namespace App.LayerTools
 		[CommandMethod("ETZHX")]
 		public static void DrawChainedDimensions()
 		{
-			Document document = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Document document = Application.DocumentManager.MdiActiveDocument;
 			Database database = document.Database;
 			Editor editor = document.Editor;
 			if (!ResourceStringReader.IsCommandAllowed(136))

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using App.Resources;
+using Autodesk.AutoCAD.ApplicationServices;
 using AP = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace App.LayerTools
@@ -21,7 +22,7 @@ namespace App.LayerTools
 
 		private TabButton contextTab;
 
-		private Autodesk.AutoCAD.ApplicationServices.Document activeDocument;
+		private Document activeDocument;
 
 		private IContainer components;
 
@@ -191,9 +192,9 @@ namespace App.LayerTools
 			NativeMethods.SetForegroundWindow(AP.MainWindow.Handle);
 		}
 
-		internal void LoadDocumentTabs(Autodesk.AutoCAD.ApplicationServices.Document[] docs, Autodesk.AutoCAD.ApplicationServices.Document activeDoc)
+		internal void LoadDocumentTabs(Document[] docs, Document activeDoc)
 		{
-			foreach (Autodesk.AutoCAD.ApplicationServices.Document document in docs)
+			foreach (Document document in docs)
 			{
 				TabButton tab = new TabButton();
 				tab.MouseUp += new MouseEventHandler(Tab_MouseUp);
@@ -210,7 +211,7 @@ namespace App.LayerTools
 			}
 		}
 
-		internal void UpdateTabName(Autodesk.AutoCAD.ApplicationServices.Document doc)
+		internal void UpdateTabName(Document doc)
 		{
 			foreach (Control control in tabsPanel.Controls)
 			{
@@ -239,7 +240,7 @@ namespace App.LayerTools
 			}
 		}
 
-		internal void AddTab(Autodesk.AutoCAD.ApplicationServices.Document doc)
+		internal void AddTab(Document doc)
 		{
 			TabButton tab = new TabButton();
 			tab.MouseUp += new MouseEventHandler(Tab_MouseUp);
@@ -249,7 +250,7 @@ namespace App.LayerTools
 			tabsPanel.Controls.Add(tab);
 		}
 
-		internal void ActivateTab(Autodesk.AutoCAD.ApplicationServices.Document doc)
+		internal void ActivateTab(Document doc)
 		{
 			if (doc != activeDocument && activeTab != null)
 			{
@@ -389,7 +390,7 @@ namespace App.LayerTools
 		private void CloseOthersMenuItem_Click(object sender, EventArgs e)
 		{
 			DocumentTag tag = (DocumentTag)contextTab.Tag;
-			foreach (Autodesk.AutoCAD.ApplicationServices.Document document in AP.DocumentManager)
+			foreach (Document document in AP.DocumentManager)
 			{
 				if (document != tag.Document)
 				{
