@@ -1,19 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
-using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Runtime;
-using System.Net.NetworkInformation;
-using System.Management;
-using Autodesk.AutoCAD.Colors;
 using App.Resources;
 using core = Autodesk.AutoCAD.ApplicationServices.Core.Application;
-using Math = System.Math;
 
 namespace App.LayerTools
 {
